@@ -1,0 +1,11 @@
+/*
+ * Measure units for touch controls; Percent is zero, the default.
+ */
+namespace InControl
+{
+	public enum TouchUnitType
+	{
+		Percent,
+		Pixels
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PlayerName : MonoBehaviour
+{
+    public TextMesh MainTextMesh;
+    public TextMesh ShadowTextMesh;
+}
