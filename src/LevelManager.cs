@@ -1,7 +1,6 @@
 using DG.Tweening;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
-using System.Linq;
 using UniLinq;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -7,6 +7,7 @@
  * sends play on to character select or the room lobby through the main menu scene.
  */
 using DG.Tweening;
+using Photon;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -9,6 +9,8 @@ public enum PlayerNumber{
     Third,      // XInput.XboxController 3
     Fourth,     // XInput.XboxController 4
     Keyboard,   // Teclado
+    Player1 = First, XboxPlayer1 = First, InputOne = First,
+    KeyboardMouse = Keyboard, KeyboardAndMouseUI = Keyboard, InputTwo = Keyboard,
 
     Unassigned
 }

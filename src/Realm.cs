@@ -5,5 +5,6 @@ public enum Realm{
     Noobland,
     Trollmeria,
     Punsylvania,
-    None
+    None,
+    Tutorial
 };

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using ExitGames.Client.Photon;
 using InControl;
 using UniLinq;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Dormera.Assets.Scripts.Gameplay.Cannon.Physics;
 
 /// <summary>
 /// Classe que gerencia o canhão. Possui os estados normal, pronto, recarregando e sujo; no estado normal o canhão está esperando por balas e pólvora.

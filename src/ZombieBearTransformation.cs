@@ -97,7 +97,7 @@ public class ZombieBearTransformation : MonoBehaviour {
         isTransforming = false;
 
         _bear.Anim.SetBool("toBipedal", false);
-        _bear.StateManager.ChangeMode(ZombieBearMode.Bipedal);
+        _bear.StateManager.ChangeMode((int) ZombieBearMode.Bipedal);
 
         if (_bear.Life.CurrentNumberOfLives == 4 || _bear.Life.CurrentNumberOfLives == 2)
         {
@@ -151,7 +151,7 @@ public class ZombieBearTransformation : MonoBehaviour {
             _bear.Anim.SetBool("toFeral", false);
         }
 
-        _bear.StateManager.ChangeMode(ZombieBearMode.Feral);
+        _bear.StateManager.ChangeMode((int) ZombieBearMode.Feral);
 
         if (!_bear.Spawn.HasSpawnedEnemiesOnThisLane)
         {

@@ -1,0 +1,7 @@
+/*
+ * Noobland's basic ranged enemy. Its prefab sets the Enemy fields; the class names the kind, which
+ * kill statistics tell apart by type.
+ */
+public class Archer : EnemyNoobland
+{
+}
