@@ -64,6 +64,7 @@ public class LevelPreview : MonoBehaviour
         // A view id of -1 stands for no button and leaves the default sprite.
         Sprite updatedSprite = viewId <= 0 ? null : PUN_PhotonObjectFinder.FindViewWithComponent<LevelButton>(viewId).levelPreviewSprite;
         LevelSelect.CurrentLevelName = sceneName;
+        LevelSelect.CurrentCanonicalName = canonicalName;
         LevelSelect.CurrentLevelIndex = levelIndex;
         LevelSelect.CurrentRealm = (Realm)realm;
 

@@ -374,7 +374,7 @@ public class MenuManager : MonoBehaviour
 		
 		EventSystem.current.SetSelectedGameObject(null);
 		waitingScreen.SetActive(value);
-		waitingScreen.GetComponentInChildren<Text>().text = message;
+		waitingScreen.GetComponentInChildren<Text>(true).text = message;
 	}
 
 	/// <summary>

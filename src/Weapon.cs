@@ -459,7 +459,7 @@ public class Weapon : InteractableObject
                 {
                     BlackPowderReady = true;
                     DestroyItem(item.gameObject);
-                    playerInteraction.Item = null;
+                    playerInteraction.Item = null; playerInteraction.IsCarrying = false;
                     playerInteraction.ObjectSelected = null;
                 }
                 else if (item.itemID != ItemID.BlackPowder && !BulletReady)
@@ -468,7 +468,7 @@ public class Weapon : InteractableObject
                         bullet = item.GetComponent<ItemBullet>().bullet;
                         bulletIcon.sprite = bullet.iconSprite;
                         DestroyItem(item.gameObject);
-                        playerInteraction.Item = null;
+                        playerInteraction.Item = null; playerInteraction.IsCarrying = false;
                         playerInteraction.ObjectSelected = null;
                 }
             }

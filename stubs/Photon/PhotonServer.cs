@@ -101,6 +101,20 @@ public static class PhotonServer
         return room;
     }
 
+    /// <summary>
+    /// Stand-in only: a remote player sends an RPC from its client. A buffered target keeps it in the room; the local
+    /// client, if in that room and targeted, runs it on the next frame.
+    /// </summary>
+    public static void SendRpc(PhotonPlayer sender, PhotonView view, string methodName, PhotonTargets target, params object[] parameters)
+    {
+        Room room = sender.room;
+        object[] arguments = parameters ?? new object[0];
+        if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
+            room.bufferedRpcs.Add(new BufferedRpc(sender.ID, view.viewID, methodName, arguments));
+        if (room == PhotonNetwork.room && (target != PhotonTargets.MasterClient || PhotonNetwork.isMasterClient))
+            PhotonNetwork.Enqueue(() => PhotonMessages.ExecuteRpc(view, methodName, arguments, sender, false));
+    }
+
     /// <summary>Stand-in only: the RPCs the room keeps for players who join later.</summary>
     public static IList<BufferedRpc> GetBufferedRpcs(Room room)
     {

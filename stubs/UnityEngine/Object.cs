@@ -126,11 +126,14 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        /// <summary>As in Unity, the array's element type is the type asked for, so callers may cast it (as Gate[]).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
             var list = new List<Object>();
             foreach (var o in Live(type, false)) list.Add(o);
-            return list.ToArray();
+            var found = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(found);
+            return found;
         }
 
         /// <summary>The scene's GameObjects or components of that type, in creation order (active ones unless includeInactive).</summary>

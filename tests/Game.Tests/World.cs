@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -12,16 +14,39 @@ namespace Game.Tests
     {
         protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
+        /// <summary>What the game wrote to standard output (Debug.Log…), line by line.</summary>
+        protected readonly List<string> Log = new List<string>();
+        private readonly TextWriter console = Console.Out;
+
         protected World()
         {
+            Console.SetOut(new LineWriter(Log));
             Engine.Reset();
             Application.SetDataFolder(DataFolder);
         }
 
+        /// <summary>The engine stand-in, like Unity, only logs an exception thrown inside a message or
+        /// coroutine; a test fails on one unless it expects it.</summary>
         public void Dispose()
         {
             Engine.Reset();
+            Console.SetOut(console);
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+            var exception = Log.Find(l => l.StartsWith("Exception: "));
+            if (exception != null) throw new Xunit.Sdk.XunitException(exception);
+        }
+
+        private sealed class LineWriter : TextWriter
+        {
+            private readonly List<string> lines;
+            private readonly StringBuilder line = new StringBuilder();
+            public LineWriter(List<string> lines) { this.lines = lines; }
+            public override Encoding Encoding => Encoding.UTF8;
+            public override void Write(char value)
+            {
+                if (value == '\n') { lock (lines) lines.Add(line.ToString()); line.Clear(); }
+                else if (value != '\r') line.Append(value);
+            }
         }
 
         protected static void Frames(int count = 1)
