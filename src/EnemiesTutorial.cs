@@ -202,6 +202,22 @@ public class EnemiesTutorial : MonoBehaviour
 
     private void CheckControls()
     {
+        for (int i = 0; i < players.Count; i++)
+        {
+            if (players[i].PlayerInput.GetJumpButton || players[i].PlayerInput.KbGetJumpButton)
+            {
+                switch (i)
+                {
+                    case 0: _IsFirstControllerReady = !_IsFirstControllerReady; break;
+                    case 1: _IsSecondControllerReady = !_IsSecondControllerReady; break;
+                    case 2: _IsThirdControllerReady = !_IsThirdControllerReady; break;
+                    case 3: _IsFourthControllerReady = !_IsFourthControllerReady; break;
+                }
+            }
+        }
+
+        if (_numOfControlsReady == players.Count)
+            SkipTutorial();
     }
 
     private void EnableImage()

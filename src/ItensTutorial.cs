@@ -168,6 +168,31 @@ public class ItensTutorial : MonoBehaviour
 
     private void CheckControls()
     {
+        float axis = 0;
+        for (int i = 0; i < players.Length; i++)
+        {
+            PlayerInput input = players[i].GetComponent<PlayerInput>();
+            if (Mathf.Abs(input.MoveX) > Mathf.Abs(axis))
+                axis = input.MoveX;
+
+            if (input.GetJumpButton || input.KbGetJumpButton)
+            {
+                switch (i)
+                {
+                    case 0: _IsFirstControllerReady = !_IsFirstControllerReady; break;
+                    case 1: _IsSecondControllerReady = !_IsSecondControllerReady; break;
+                    case 2: _IsThirdControllerReady = !_IsThirdControllerReady; break;
+                    case 3: _IsFourthControllerReady = !_IsFourthControllerReady; break;
+                }
+            }
+        }
+
+        if (isAxisReset && Mathf.Abs(axis) > 0.5f)
+            SetPopUp(axis < 0);
+        isAxisReset = Mathf.Abs(axis) <= 0.5f;
+
+        if (_numOfControlsReady == players.Length)
+            SkipTutorial();
     }
 
     private void SkipTutorial()

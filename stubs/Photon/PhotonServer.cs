@@ -115,6 +115,16 @@ public static class PhotonServer
             PhotonNetwork.Enqueue(() => PhotonMessages.ExecuteRpc(view, methodName, arguments, sender, false));
     }
 
+    /// <summary>
+    /// Stand-in only: a remote player's client writes the state of a view it controls; the local copy of the view reads
+    /// those values in OnPhotonSerializeView on the next frame, if the local client is in that room.
+    /// </summary>
+    public static void SendSerialize(PhotonPlayer sender, PhotonView view, params object[] values)
+    {
+        if (sender.room == PhotonNetwork.room)
+            PhotonNetwork.Enqueue(() => PhotonMessages.Serialize(view, new PhotonStream(false, values), new PhotonMessageInfo(sender, PhotonNetwork.ServerTimestamp, view)));
+    }
+
     /// <summary>Stand-in only: the RPCs the room keeps for players who join later.</summary>
     public static IList<BufferedRpc> GetBufferedRpcs(Room room)
     {

@@ -36,7 +36,7 @@ namespace Game.Tests
                 game.playersNumbers.Add(numbers[i]);
             }
             RegisterCharacterPrefab();
-            SceneManager.RegisterBuilder(Scene, () => { BuildLevel(); build?.Invoke(); });
+            SceneManager.RegisterBuilder(Scene, () => { BuildLevel(); build?.Invoke(); stations.ForEach(s => s.SetActive(true)); });
             SceneManager.LoadScene(Scene);
             Physics2D.gravity = Vector2.zero;
             Frames(3);
@@ -112,26 +112,49 @@ namespace Game.Tests
 
         private PlayerBase Player(int i) => game.players[i];
 
-        /// <summary>An item prefab, registered as an asset: a solid body collider and a pick-up trigger.</summary>
-        private static T ItemPrefab<T>(string name, ItemID id) where T : Item
+        /// <summary>An item prefab, registered as an asset: a solid body collider, a pick-up trigger, and for an
+        /// upgradable item its progress bar and upgrade steps.</summary>
+        private static T ItemPrefab<T>(string name, ItemID id, params (ItemID id, float time)[] upgrades) where T : Item
         {
             var go = Inactive(name);
             go.AddComponent<SpriteRenderer>();
             go.AddComponent<PhotonView>();
+            go.AddComponent<Animator>();
             go.AddComponent<Rigidbody2D>();
             go.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.4f);
-            var trigger = go.AddComponent<BoxCollider2D>();
-            trigger.isTrigger = true;
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
             var item = go.AddComponent<T>();
             item.itemID = id;
+            if (item is UpgradableItem u)
+            {
+                u.barParent = Inactive("Bar", go);
+                u.bar = Inactive("Fill", u.barParent).transform;
+                u.upgradesVariables = Array.ConvertAll(upgrades, s => new UpgradableItem.UpgradeVariables { itemID = s.id, timeToUpgrade = s.time });
+            }
             Resources.Register("Prefabs/Items/" + name, go);
             return item;
         }
 
+        private T Workstation<T>(string name, float x, params ItemID[] accepts) where T : Workstation
+        {
+            var go = Station(name, x);
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Animator>();
+            Child(go, "Smoke", 0, 0).gameObject.AddComponent<ParticleSystem>();
+            var station = go.AddComponent<T>();
+            station.itemHolder = Child(go, "Holder", 0, 0.5f);
+            station.itemIDArray = accepts;
+            if (station is Furnace furnace) furnace.lightEmitter = Child(go, "Light", 0, 0).gameObject;
+            return station;
+        }
+
         /// <summary>A scene object with a trigger of the given width at x, at the players' height.</summary>
-        private static GameObject Station(string name, float x, float width = 1)
+        private readonly List<GameObject> stations = new List<GameObject>();
+
+        private GameObject Station(string name, float x, float width = 1)
         {
             var go = Inactive(name);
+            stations.Add(go);
             go.transform.position = new Vector3(x, 0.6f, 0);
             go.AddComponent<SpriteRenderer>();
             go.AddComponent<BoxCollider2D>().size = new Vector2(width, 1);
@@ -289,7 +312,6 @@ namespace Game.Tests
                 mine = go.AddComponent<Storage>();
                 mine.objectPrefab = ore.gameObject;
                 mine.StorageItemId = ItemID.Ore;
-                go.SetActive(true);
                 loose = UnityEngine.Object.Instantiate(ore, new Vector3(-5f, 0.6f, 0), Quaternion.identity);
                 loose.GetComponents<BoxCollider2D>()[1].size = new Vector2(1.6f, 1);
             }, PlayerNumber.Keyboard);
@@ -337,7 +359,6 @@ namespace Game.Tests
                 tap.timeToGetItem = 1f;
                 tap.barParent = Inactive("Bar", go);
                 tap.bar = Inactive("Fill", tap.barParent).transform;
-                go.SetActive(true);
             }, PlayerNumber.Keyboard);
             var hands = Player(0).PlayerInteractions;
 
@@ -355,6 +376,88 @@ namespace Game.Tests
             Assert.False(Player(0).PlayerInput.IsBlocked);
             Assert.False(tap.barParent.activeSelf);
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.SpawnedWaterballoons);
+        }
+
+        // ---- 4. Crafting ----
+
+        [Fact]
+        public void TheFurnaceMeltsOreThatTheWorkshopCastsIntoACannonball()
+        {
+            Furnace furnace = null; Workshop workshop = null; UpgradableItem ore = null;
+            Play(() =>
+            {
+                furnace = Workstation<Furnace>("Furnace", -5.4f, ItemID.Ore, ItemID.Honeycomb, ItemID.Egg);
+                workshop = Workstation<Workshop>("Workshop", -6.6f, ItemID.RawBlackPowder, ItemID.MeltedOre);
+                ore = ItemPrefab<UpgradableItem>("Ore", ItemID.Ore, (ItemID.MeltedOre, 1), (ItemID.CannonBall, 2));
+            }, PlayerNumber.Keyboard);
+            var hands = Player(0).PlayerInteractions;
+            ore = UnityEngine.Object.Instantiate(ore);
+            ore.Interact(hands);
+
+            Frames(3);
+            Assert.Same(furnace, hands.ObjectSelected);
+            Tap(KeyCode.X);
+            Assert.Same(ore, furnace.Item);
+            Assert.False(hands.IsCarrying || ore.Spr.enabled);
+            Assert.False(Player(0).PlayerInput.IsBlocked);
+            Seconds(1);
+            Assert.Equal(ItemID.MeltedOre, ore.itemID);
+            Assert.True(ore.Spr.enabled);
+            Tap(KeyCode.X);
+            Assert.Same(ore, hands.Item);
+            Assert.Null(furnace.Item);
+            Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.MeltedOres);
+
+            Frames(2);
+            Assert.Same(workshop, hands.ObjectSelected);
+            Tap(KeyCode.X);
+            Assert.Same(ore, workshop.Item);
+            Assert.True(Player(0).PlayerInput.IsBlocked && ore.barParent.activeSelf);
+            Seconds(1.5f);
+            Assert.Equal(ItemID.MeltedOre, ore.itemID);
+            Seconds(0.6f);
+            Assert.Equal(ItemID.CannonBall, ore.itemID);
+            Assert.Same(ore, hands.Item);
+            Assert.Same(hands.itemHolder, ore.transform.parent);
+            Assert.True(hands.CanDrop);
+            Assert.False(Player(0).PlayerInput.IsBlocked || ore.barParent.activeSelf);
+            Assert.Null(workshop.Item);
+            Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.CraftedCannonballs);
+        }
+
+        [Fact]
+        public void AFreezingWorkshopSlowsItsCraftThenStopsUntilItThaws()
+        {
+            Workshop workshop = null; UpgradableItem powder = null; FreezingEffect ice = null;
+            Play(() =>
+            {
+                workshop = Workstation<Workshop>("Workshop", -5.4f, ItemID.RawBlackPowder);
+                ice = workshop.gameObject.AddComponent<FreezingEffect>();
+                ice.freezingSpr = Child(workshop.gameObject, "Ice", 0, 0).gameObject.AddComponent<SpriteRenderer>();
+                ice.freezingBlueLayer = Child(workshop.gameObject, "Blue", 0, 0).gameObject.AddComponent<SpriteRenderer>();
+                ice.freezingIceSprites = new Sprite[8];
+                powder = ItemPrefab<UpgradableItem>("Powder", ItemID.RawBlackPowder, (ItemID.BlackPowder, 2));
+                powder.slowPercentage = 50;
+            }, PlayerNumber.Keyboard);
+            var hands = Player(0).PlayerInteractions;
+            powder = UnityEngine.Object.Instantiate(powder);
+            powder.Interact(hands);
+            Frames(2);
+            Tap(KeyCode.X);
+
+            Seconds(1);
+            Assert.True(powder.isUpgradeSlowed);
+            Assert.InRange(powder.bar.localScale.x, 0.25f, 0.3f);
+            Seconds(2);
+            Assert.True(workshop.IsDisabled && powder.IsDisabled);
+            Assert.False(powder.IsUpgrading);
+            Assert.Equal(ItemID.RawBlackPowder, powder.itemID);
+            Assert.False(Player(0).PlayerInput.IsBlocked);
+
+            ice.isFreezing = false;
+            Seconds(3.1f);
+            Assert.False(workshop.IsDisabled || powder.IsDisabled || powder.isUpgradeSlowed);
+            Assert.False(ice.freezingSpr.enabled);
         }
     }
 }
