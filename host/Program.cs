@@ -100,8 +100,11 @@ public static class Program
 
         Menu.Button(mainMenu.gameObject, "Play", 0).onClick.AddListener(() => manager.NextMenu(gameMode));
         Menu.Button(mainMenu.gameObject, "Exit", 1).onClick.AddListener(manager.ExitGame);
-        Menu.Button(gameMode.gameObject, "Normal", 0).onClick.AddListener(() => manager.LoadLevelSelect((int)GameMode.Normal));
-        Menu.Button(gameMode.gameObject, "Hardcore", 1).onClick.AddListener(() => manager.LoadLevelSelect((int)GameMode.Hardcore));
+        var info = Child(gameMode.gameObject, "Mode Info");
+        info.AddComponent<Text>();
+        info.AddComponent<TextLanguage>();
+        Menu.ModeButton(gameMode.gameObject, GameMode.Normal, info, manager);
+        Menu.ModeButton(gameMode.gameObject, GameMode.Hardcore, info, manager).interactable = false;
         gameMode.gameObject.SetActive(false);
 
         game.SetActive(true);
@@ -135,6 +138,20 @@ public static class Program
             go.transform.localPosition = new Vector3(0, -60 * row, 0);
             Child(go, "Text").AddComponent<Text>().text = label;
             return go.AddComponent<Button>();
+        }
+
+        /// <summary>A game mode button: Hardcore opens once Punsylvania's main path is complete.</summary>
+        public static CustomButton ModeButton(GameObject panel, GameMode mode, GameObject info, MenuManager manager)
+        {
+            var go = Child(panel, mode.ToString());
+            go.transform.localPosition = new Vector3(0, -60 * (int)mode, 0);
+            var button = go.AddComponent<CustomButton>();
+            var modeButton = go.AddComponent<GameModeButton>();
+            modeButton.GM = mode;
+            modeButton.TitleText = modeButton.DescriptionText = info;
+            modeButton.TitleString = modeButton.DescriptionString = "lbl" + mode + "GameMode";
+            button.onClick.AddListener(() => manager.LoadLevelSelect((int)mode));
+            return button;
         }
     }
 }
