@@ -146,7 +146,6 @@ namespace UnityEngine
             foreach (var f in SerializedFields(type))
             {
                 if (!el.TryGetProperty(f.Name, out var v)) continue;
-                if (typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                 f.SetValue(target, ReadValue(v, f.FieldType, f.GetValue(target)));
             }
         }
@@ -162,7 +161,8 @@ namespace UnityEngine
             if (type == typeof(long)) return v.GetInt64();
             if (type == typeof(ulong)) return v.GetUInt64();
             if (type.IsPrimitive) return Convert.ChangeType(v.TryGetInt64(out var l) ? l : (long)v.GetDouble(), type);
-            if (typeof(Object).IsAssignableFrom(type)) return existing;
+            // An asset file names the assets it references; here by their Resources path.
+            if (typeof(Object).IsAssignableFrom(type)) return v.ValueKind == JsonValueKind.String ? Resources.Load(v.GetString(), type) : existing;
             var element = ElementType(type);
             if (element != null)
             {

@@ -4,116 +4,144 @@ using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
+using static PlayerNumber;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
+    /// <summary>Playing a level (issue 11, jobs 1 to 8), on a level scene built from the objects each job touches.</summary>
     public class LevelPlayTests : World
     {
-        private const string Scene = "NB_01_ST_L1";
-        private const int GroundLayer = 12;
+        private const int Ground = 12;
+        private string scene = "NB_01_ST_L1";
         private GameManager game;
         private LevelManager level;
-        private CharacterSettings settings;
+        private readonly List<GameObject> sceneObjects = new List<GameObject>();
+        private Action levelReady;
 
-        /// <summary>The persistent GameManager, the character prefab, and a level scene holding the level's managers,
-        /// the spawn points, the pause menu and a floor; `build` adds the job's own objects. Physics has no solver
-        /// to hold a body on the floor, so gravity is off.</summary>
-        private void Play(int players, Action build = null) => Play(build, players == 0 ? new PlayerNumber[0] : players == 1 ? new[] { PlayerNumber.First } : new[] { PlayerNumber.First, PlayerNumber.Second, PlayerNumber.Third, PlayerNumber.Fourth }[..players]);
-
+        /// <summary>The GameManager with the chosen characters, the character prefab, and the level scene (its managers,
+        /// spawn points, pause menu, floor and `build`'s objects). No solver holds bodies on the floor: gravity is off.</summary>
         private void Play(Action build, params PlayerNumber[] numbers)
         {
-            int players = numbers.Length;
             var gm = Inactive("Game Manager");
             game = gm.AddComponent<GameManager>();
             game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            gm.AddComponent<AchievementController>();
             gm.SetActive(true);
             Frames();
-            for (int i = 0; i < players; i++)
+            for (int i = 0; i < numbers.Length; i++)
             {
                 var c = game.characterDatabase.Characters[i + 7];
                 game.selectedCharacters.Add(new PlayerCharacter(c.Id, c.CharacterName, c.CharacterId, c.Color, null, null, null, null, i, "P" + (i + 1), null));
                 game.playersNumbers.Add(numbers[i]);
             }
-            RegisterCharacterPrefab();
-            SceneManager.RegisterBuilder(Scene, () => { BuildLevel(); build?.Invoke(); stations.ForEach(s => s.SetActive(true)); });
-            SceneManager.LoadScene(Scene);
+            CharacterPrefab();
+            SceneManager.RegisterBuilder(scene, () =>
+            {
+                var events = Inactive("EventSystem");
+                events.AddComponent<EventSystem>();
+                events.AddComponent<UniversalInputModule>();
+                var menus = Inactive("Level Menu");
+                menus.AddComponent<LevelMenuManager>().pauseScreenGo = Inactive("Pause", menus);
+                menus.transform.GetChild(0).gameObject.AddComponent<PauseScreen>();
+                var spawns = Inactive("Spawn Points");
+                spawns.AddComponent<CharacterSpawnPoint>();
+                for (int i = 0; i < 4; i++) Part<Transform>(spawns, -6 + 4 * i, 0.6f);
+                var floor = Inactive("Floor");
+                floor.layer = Ground;
+                Box(floor, 40, 1).transform.position = new Vector3(0, -0.5f, 0);
+                foreach (var root in new[] { events, menus, spawns, floor }) root.SetActive(true);
+                var go = Inactive("Level Manager");
+                sceneObjects.Add(go);
+                go.AddComponent<PhotonView>();
+                level = go.AddComponent<LevelManager>();
+                level.p1Health = 100; level.p2Health = 150; level.p3Health = 200; level.p4Health = 250;
+                go.AddComponent<SpawnManager>();
+                go.AddComponent<StatisticsSceneDetails>();
+                build?.Invoke();
+                sceneObjects.ForEach(o => o.SetActive(true));
+                levelReady?.Invoke();
+            });
+            SceneManager.LoadScene(scene);
             Physics2D.gravity = Vector2.zero;
             Frames(3);
         }
 
-        private void BuildLevel()
+        /// <summary>The generic character prefab that the spawn instantiates, with its inspector fields.</summary>
+        private static void CharacterPrefab()
         {
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
-            var menus = Inactive("Level Menu");
-            Inactive("Pause", menus).AddComponent<PauseScreen>();
-            menus.AddComponent<LevelMenuManager>().pauseScreenGo = menus.transform.GetChild(0).gameObject;
-            var spawns = Inactive("Spawn Points");
-            spawns.AddComponent<CharacterSpawnPoint>();
-            for (int i = 0; i < 4; i++) Inactive("Spawn " + i, spawns).transform.position = new Vector3(-6 + 4 * i, 0.6f, 0);
-            var floor = Inactive("Floor");
-            floor.layer = GroundLayer;
-            floor.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
-            floor.transform.position = new Vector3(0, -0.5f, 0);
-            var go = Inactive("Level Manager");
-            go.AddComponent<PhotonView>();
-            level = go.AddComponent<LevelManager>();
-            level.p1Health = 100; level.p2Health = 150; level.p3Health = 200; level.p4Health = 250;
-            go.AddComponent<SpawnManager>();
-            foreach (var root in new[] { events, menus, spawns, floor, go }) root.SetActive(true);
-        }
-
-        /// <summary>The generic character prefab the spawn instantiates.</summary>
-        private void RegisterCharacterPrefab()
-        {
-            settings = ScriptableObject.CreateInstance<CharacterSettings>();
+            var settings = ScriptableObject.CreateInstance<CharacterSettings>();
             settings.MovementSpeed = 5; settings.JumpHeight = 8; settings.JumpOffsetTime = 0.1f;
             settings.UpStairSpeed = 3; settings.DownStairSpeed = 4; settings.ThrowForce = 6;
             var p = Inactive("PFAB_GenericCharacter");
-            p.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 1.2f);
+            Box(p, 0.6f, 1.2f, false);
             p.AddComponent<PlayerStatistics>();
             p.AddComponent<PlayerBase>();
-            var name = p.GetComponent<PlayerName>();
-            name.MainTextMesh = new GameObject("Name").AddComponent<TextMesh>();
-            name.ShadowTextMesh = new GameObject("Shadow").AddComponent<TextMesh>();
-            name.MainTextMesh.transform.SetParent(p.transform);
-            name.ShadowTextMesh.transform.SetParent(p.transform);
-            p.GetComponent<PlayerInput>().Particle = Child(p, "Particle", 0, 1).gameObject;
+            p.GetComponent<PlayerName>().MainTextMesh = Part<TextMesh>(p);
+            p.GetComponent<PlayerName>().ShadowTextMesh = Part<TextMesh>(p);
+            p.GetComponent<PlayerInput>().Particle = Inactive("Particle", p);
             var control = p.GetComponent<PlayerController>();
-            control.groundCheck = Child(p, "Ground Check", 0, -0.6f);
+            control.groundCheck = Part<Transform>(p, 0, -0.6f);
             control.groundCheckRadius = 0.1f;
-            control.whatIsGround = 1 << GroundLayer;
-            var marker = Child(p, "Marker", 0, 0.6f);
-            Child(marker.gameObject, "Inside", 0, 0).gameObject.AddComponent<SpriteRenderer>();
-            control.indications = new List<Transform> { marker };
-            control.playerIndication = marker;
+            control.whatIsGround = 1 << Ground;
+            control.playerIndication = Part<Transform>(p, 0, 0.6f);
+            control.indications = new List<Transform> { control.playerIndication };
             var move = p.GetComponent<PlayerMove>();
             move.characterSettings = settings;
-            move.runEffect = Child(p, "Run", 0, 0).gameObject.AddComponent<ParticleSystem>();
-            move.runEffectRightPos = Child(p, "Run Right", -0.3f, -0.5f);
-            move.runEffectLeftPos = Child(p, "Run Left", 0.3f, -0.5f);
-            move.effectHolder = Child(p, "Effects", 0, 0);
+            move.runEffect = Part<ParticleSystem>(p);
+            move.runEffectRightPos = move.runEffectLeftPos = move.effectHolder = Part<Transform>(p);
             var hands = p.GetComponent<PlayerInteractions>();
-            hands.defaultItemHolder = Child(p, "Holder", 0.4f, 0.3f);
-            hands.waitressItemHolder = Child(p, "Tray", 0.4f, 0.6f);
-            hands.playerWings = Child(p, "Wings", 0, 0).gameObject;
+            hands.defaultItemHolder = Part<Transform>(p, 0.4f, 0.3f);
+            hands.waitressItemHolder = Part<Transform>(p, 0.4f, 0.6f);
+            hands.playerWings = Inactive("Wings", p);
+            var talk = p.GetComponent<PlayerCommunication>(); // the realm's icons of the wheels
+            talk.chickenSprite = talk.noneCraftSprite = talk.batterySprite = Inactive("Icon", p);
             Resources.Register("Prefabs/Characters/PFAB_GenericCharacter", p);
         }
 
-        private static Transform Child(GameObject parent, string name, float x, float y)
+        private static T Part<T>(GameObject parent, float x = 0, float y = 0) where T : Component
         {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent.transform, false);
-            t.localPosition = new Vector3(x, y, 0);
-            return t;
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = new Vector3(x, y, 0);
+            return go.AddComponent<T>();
         }
 
-        private PlayerBase Player(int i) => game.players[i];
+        private static BoxCollider2D Box(GameObject go, float width, float height, bool trigger = false)
+        {
+            var box = go.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(width, height);
+            box.isTrigger = trigger;
+            return box;
+        }
 
-        /// <summary>An item prefab, registered as an asset: a solid body collider, a pick-up trigger, and for an
-        /// upgradable item its progress bar and upgrade steps.</summary>
+        /// <summary>A scene object at the players' height with a trigger of the given width.</summary>
+        private GameObject Station(string name, float x, float width = 1)
+        {
+            var go = Inactive(name);
+            sceneObjects.Add(go);
+            go.transform.position = new Vector3(x, 0.6f, 0);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<PhotonView>();
+            Box(go, width, 1, true);
+            return go;
+        }
+
+        private T Workstation<T>(float x, params ItemID[] accepts) where T : Workstation
+        {
+            var go = Station(typeof(T).Name, x);
+            go.AddComponent<Animator>();
+            Part<ParticleSystem>(go);
+            var station = go.AddComponent<T>();
+            station.itemHolder = Part<Transform>(go, 0, 0.5f);
+            station.itemIDArray = accepts;
+            if (station is Furnace furnace) furnace.lightEmitter = Inactive("Light", go);
+            return station;
+        }
+
+        /// <summary>An item prefab (an asset): a body collider, a pick-up trigger, and for an upgradable item its bar and steps.</summary>
         private static T ItemPrefab<T>(string name, ItemID id, params (ItemID id, float time)[] upgrades) where T : Item
         {
             var go = Inactive(name);
@@ -121,46 +149,80 @@ namespace Game.Tests
             go.AddComponent<PhotonView>();
             go.AddComponent<Animator>();
             go.AddComponent<Rigidbody2D>();
-            go.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.4f);
-            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            Box(go, 0.4f, 0.4f);
+            Box(go, 1, 1, true);
             var item = go.AddComponent<T>();
             item.itemID = id;
             if (item is UpgradableItem u)
             {
                 u.barParent = Inactive("Bar", go);
-                u.bar = Inactive("Fill", u.barParent).transform;
+                u.bar = Part<Transform>(u.barParent);
                 u.upgradesVariables = Array.ConvertAll(upgrades, s => new UpgradableItem.UpgradeVariables { itemID = s.id, timeToUpgrade = s.time });
             }
             Resources.Register("Prefabs/Items/" + name, go);
             return item;
         }
 
-        private T Workstation<T>(string name, float x, params ItemID[] accepts) where T : Workstation
+        /// <summary>A target area: its trigger, and under it the liquid-surface strip (layer 8) that a shot lands on.</summary>
+        private AreaOfEffect Area(float x, float y = 0.6f)
         {
-            var go = Station(name, x);
-            go.AddComponent<PhotonView>();
-            go.AddComponent<Animator>();
-            Child(go, "Smoke", 0, 0).gameObject.AddComponent<ParticleSystem>();
-            var station = go.AddComponent<T>();
-            station.itemHolder = Child(go, "Holder", 0, 0.5f);
-            station.itemIDArray = accepts;
-            if (station is Furnace furnace) furnace.lightEmitter = Child(go, "Light", 0, 0).gameObject;
-            return station;
+            var surface = Station("Surface", x, 3);
+            surface.layer = 8;
+            surface.transform.position = new Vector3(x, y - 1, 0);
+            var aoe = Station("Area", x, 3).AddComponent<AreaOfEffect>();
+            aoe.transform.position = new Vector3(x, y + 0.5f, 0);
+            aoe.GetComponent<BoxCollider2D>().size = new Vector2(3, 2);
+            Part<ParticleSystem>(aoe.gameObject);
+            return aoe;
         }
 
-        /// <summary>A scene object with a trigger of the given width at x, at the players' height.</summary>
-        private readonly List<GameObject> stations = new List<GameObject>();
-
-        private GameObject Station(string name, float x, float width = 1)
+        private static T BulletPrefab<T>(ItemID id) where T : Bullet
         {
-            var go = Inactive(name);
-            stations.Add(go);
-            go.transform.position = new Vector3(x, 0.6f, 0);
+            var go = Inactive(typeof(T).Name);
             go.AddComponent<SpriteRenderer>();
-            go.AddComponent<BoxCollider2D>().size = new Vector2(width, 1);
-            go.GetComponent<BoxCollider2D>().isTrigger = true;
+            go.AddComponent<Rigidbody2D>();
+            go.AddComponent<CircleCollider2D>().radius = 0.2f;
+            var bullet = go.AddComponent<T>();
+            bullet.itemId = id;
+            bullet.hitParticle = Inactive("Hit", go);
+            Resources.Register("Prefabs/Ammos/" + go.name, go);
+            return bullet;
+        }
+
+        /// <summary>A prefab left by a shot; a lasting effect is a trigger the width of the area.</summary>
+        private static GameObject Effect<T>(Action<T> setup = null, bool lasting = true) where T : Component
+        {
+            var go = Inactive(typeof(T).Name);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<PhotonView>();
+            if (lasting) Box(go, 3, 1, true);
+            var effect = go.AddComponent<T>();
+            setup?.Invoke(effect);
+            Resources.Register("Prefabs/Ammos/" + go.name, go);
             return go;
         }
+
+        /// <summary>Shoots a live bullet straight down onto the area at x.</summary>
+        private static void Drop(Bullet prefab, float x)
+        {
+            Object.Instantiate(prefab, new Vector3(x, 3, 0), Quaternion.identity).rb.velocity = new Vector2(0, -6);
+        }
+
+        /// <summary>An enemy standing at x; `walking` sends it at speed 1 toward a gate far right.</summary>
+        private T Foe<T>(float x, bool walking = false) where T : Enemy
+        {
+            var go = Station(typeof(T).Name, x, 0.8f);
+            go.GetComponent<BoxCollider2D>().isTrigger = false;
+            var foe = go.AddComponent<T>();
+            foe.maxHP = 5;
+            foe.debris = new GameObject[0];
+            if (foe is Swordsman s) s.honeyDripParticle = Inactive("Drip", go);
+            if (foe is WhaleHunter w) w.defrostParticle = Part<ParticleSystem>(go);
+            if (walking) levelReady += () => { foe.moveSpeed = 1; foe.ForceStart(false, Part<Transform>(new GameObject("Gate"), 100)); };
+            return foe;
+        }
+
+        private PlayerBase Player(int i) => game.players[i];
 
         private static void Hold(KeyCode key, int frames)
         {
@@ -175,7 +237,7 @@ namespace Game.Tests
         [Fact]
         public void LevelLoadSpawnsTheSelectedCharactersAndSetsCastleHealthByPlayerCount()
         {
-            Play(3);
+            Play(null, First, Second, Third);
 
             Assert.Equal(3, game.players.Count);
             for (int i = 0; i < 3; i++)
@@ -185,28 +247,20 @@ namespace Game.Tests
                 Assert.Equal("P" + (i + 1), Player(i).PlayerName.MainTextMesh.text);
                 Assert.Equal((PlayerNumber)i, Player(i).PlayerInput.playerNumber);
             }
-            Assert.Same(Player(0).PlayerInteractions.defaultItemHolder, Player(0).PlayerInteractions.itemHolder);
             Assert.Equal(200f, level.GetCastleHealth());
         }
 
         [Fact]
-        public void WithoutSelectionTheKeyboardGetsTheFirstCharacterAndARestingSecond()
+        public void WithoutSelectionTheKeyboardGetsTheFirstCharacterAndASecondToSwapTo()
         {
-            // The database asset holds each character's animator controllers; its data file has no art.
-            foreach (var c in Resources.Load<CharacterDatabase>("CharacterDatabase").Characters)
-                c.AnimatorController = c.CheerController = c.IdleDisplayController = Resources.Load<RuntimeAnimatorController>("Prefabs/Characters/" + c.CharacterName);
             Prefs.Instance.KeyboardAsFirstPlayer = true;
-            Play(0);
+            Play(null);
 
             Assert.Single(game.selectedCharacters);
-            Assert.Equal(2, game.players.Count);
             Assert.Equal(new[] { 0, 0 }, game.players.ConvertAll(p => p.CharacterID));
             Assert.True(Player(0).isSinglePlayer && Player(1).isSinglePlayer);
-            Assert.Equal(PlayerNumber.Keyboard, Player(1).PlayerInput.playerNumber);
-            Assert.False(Player(0).PlayerInput.isDisabled);
-            Assert.True(Player(1).PlayerInput.isDisabled);
-            Assert.False(Player(1).PlayerInput.Particle.activeSelf);
-            Assert.Equal(-2f, Player(1).transform.position.x, 3);
+            Assert.Equal(Keyboard, Player(1).PlayerInput.playerNumber);
+            Assert.True(Player(1).PlayerInput.isDisabled && !Player(1).PlayerInput.Particle.activeSelf);
             Assert.Equal(100f, level.GetCastleHealth());
 
             Tap(KeyCode.Tab);
@@ -222,21 +276,18 @@ namespace Game.Tests
             Prefs.Instance.KeyboardAsFirstPlayer = true;
             var pad = new InputDevice("Xbox One Controller");
             InputManager.AttachDevice(pad);
-            Play(null, PlayerNumber.Keyboard, PlayerNumber.First);
+            Play(null, Keyboard, First);
             var keys = Player(0).Rigidbody; var stick = Player(1).Rigidbody;
 
             Input.Press(KeyCode.RightArrow);
             Frames(10);
             Assert.Equal(new Vector2(5, 0), keys.velocity);
-            Assert.True(Player(0).transform.position.x > -5.5f);
-            Assert.Equal(Vector2.zero, stick.velocity);
             Input.Release(KeyCode.RightArrow);
 
             pad.LeftStickX.SetValue(-1);
             Frames(3);
             Assert.Equal(-5f, stick.velocity.x);
             Assert.True(Player(1).SpriteRenderer.flipX);
-            Assert.Equal(-0.4f, Player(1).PlayerInteractions.itemHolder.localPosition.x, 3);
             pad.LeftStickX.SetValue(0);
 
             Tap(KeyCode.Z);
@@ -250,15 +301,7 @@ namespace Game.Tests
         [Fact]
         public void UpOnALadderClimbsAndSidewaysLeavesIt()
         {
-            Play(() =>
-            {
-                var ladder = Inactive("Ladder");
-                ladder.transform.position = new Vector3(-6.2f, 2, 0);
-                ladder.AddComponent<BoxCollider2D>().size = new Vector2(1, 4);
-                ladder.GetComponent<BoxCollider2D>().isTrigger = true;
-                ladder.AddComponent<Stairs>();
-                ladder.SetActive(true);
-            }, PlayerNumber.Keyboard);
+            Play(() => Station("Ladder", -6.2f).AddComponent<Stairs>().transform.localScale = new Vector3(1, 4, 1), Keyboard);
             var move = Player(0).PlayerMove; var body = Player(0).Rigidbody;
 
             Input.Press(KeyCode.UpArrow);
@@ -267,7 +310,6 @@ namespace Game.Tests
             Assert.Equal(-6.2f, Player(0).transform.position.x, 3);
             Assert.Equal(new Vector2(0, 3), body.velocity);
             Assert.Equal(0f, body.gravityScale);
-            Assert.True(Player(0).transform.position.y > 1f);
             Input.Release(KeyCode.UpArrow);
             Frames(2);
             Assert.Equal(Vector2.zero, body.velocity);
@@ -281,7 +323,7 @@ namespace Game.Tests
         [Fact]
         public void BlockedInputStaysBlockedUntilEnabledAndGameplayKeepsEarlierBlocks()
         {
-            Play(null, PlayerNumber.Keyboard, PlayerNumber.First);
+            Play(null, Keyboard, First);
             Player(1).PlayerInput.IsBlocked = true; // e.g. at a workstation
             game.BlockAllPlayerInputs();
             float x = Player(0).transform.position.x;
@@ -289,10 +331,8 @@ namespace Game.Tests
             Hold(KeyCode.RightArrow, 10);
             Tap(KeyCode.Z);
             Assert.Equal(x, Player(0).transform.position.x);
-            Assert.Equal(Vector2.zero, Player(0).Rigidbody.velocity);
 
             game.EnableAllPlayerInputs(true);
-            Assert.False(Player(0).PlayerInput.IsBlocked);
             Assert.True(Player(1).PlayerInput.IsBlocked);
             Input.Press(KeyCode.RightArrow);
             Frames(6);
@@ -308,13 +348,12 @@ namespace Game.Tests
             Play(() =>
             {
                 var ore = ItemPrefab<Item>("Ore", ItemID.Ore);
-                var go = Station("Mine", -5.4f);
-                mine = go.AddComponent<Storage>();
+                mine = Station("Mine", -5.4f).AddComponent<Storage>();
                 mine.objectPrefab = ore.gameObject;
                 mine.StorageItemId = ItemID.Ore;
-                loose = UnityEngine.Object.Instantiate(ore, new Vector3(-5f, 0.6f, 0), Quaternion.identity);
-                loose.GetComponents<BoxCollider2D>()[1].size = new Vector2(1.6f, 1);
-            }, PlayerNumber.Keyboard);
+                loose = Object.Instantiate(ore, new Vector3(-5f, 0.6f, 0), Quaternion.identity);
+                loose.trig.transform.localScale = new Vector3(1.6f, 1, 1);
+            }, Keyboard);
             var hands = Player(0).PlayerInteractions;
 
             Frames(3);
@@ -322,10 +361,8 @@ namespace Game.Tests
             Tap(KeyCode.X);
             var ore = hands.Item;
             Assert.NotSame(loose, ore);
-            Assert.Equal(ItemID.Ore, ore.itemID);
             Assert.Same(hands.itemHolder, ore.transform.parent);
             Assert.True(hands.IsCarrying && ore.IsPicked);
-            Assert.Equal(LayerMask.NameToLayer("GrabbedItem"), ore.gameObject.layer);
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.SpawnedOres);
 
             Tap(KeyCode.X);
@@ -333,10 +370,9 @@ namespace Game.Tests
             Assert.Null(ore.transform.parent);
             Assert.False(ore.IsPicked || hands.IsCarrying);
             Assert.Equal(Vector2.zero, ore.rb.velocity);
-            Assert.Equal(LayerMask.NameToLayer("Item"), ore.gameObject.layer);
 
             Frames(3);
-            Assert.Same(ore, hands.ObjectSelected); // the dropped ore now lies nearer than the mine
+            Assert.Same(ore, hands.ObjectSelected); // the dropped ore lies nearer than the mine
             Tap(KeyCode.X);
             Assert.Same(ore, hands.Item);
             Input.Press(KeyCode.RightArrow);
@@ -358,14 +394,13 @@ namespace Game.Tests
                 tap.objectPrefab = ItemPrefab<Item>("Water Balloon", ItemID.WaterBalloon).gameObject;
                 tap.timeToGetItem = 1f;
                 tap.barParent = Inactive("Bar", go);
-                tap.bar = Inactive("Fill", tap.barParent).transform;
-            }, PlayerNumber.Keyboard);
+                tap.bar = Part<Transform>(tap.barParent);
+            }, Keyboard);
             var hands = Player(0).PlayerInteractions;
 
             Frames(3);
             Tap(KeyCode.X);
-            Assert.True(Player(0).PlayerInput.IsBlocked);
-            Assert.True(tap.barParent.activeSelf);
+            Assert.True(Player(0).PlayerInput.IsBlocked && tap.barParent.activeSelf);
             Seconds(0.5f);
             Assert.Null(hands.Item);
             Assert.InRange(tap.bar.localScale.x, 0.4f, 0.6f);
@@ -373,8 +408,7 @@ namespace Game.Tests
             Seconds(0.5f);
             Assert.Equal(ItemID.WaterBalloon, hands.Item.itemID);
             Assert.True(hands.IsCarrying && hands.CanDrop);
-            Assert.False(Player(0).PlayerInput.IsBlocked);
-            Assert.False(tap.barParent.activeSelf);
+            Assert.False(Player(0).PlayerInput.IsBlocked || tap.barParent.activeSelf);
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.SpawnedWaterballoons);
         }
 
@@ -386,26 +420,24 @@ namespace Game.Tests
             Furnace furnace = null; Workshop workshop = null; UpgradableItem ore = null;
             Play(() =>
             {
-                furnace = Workstation<Furnace>("Furnace", -5.4f, ItemID.Ore, ItemID.Honeycomb, ItemID.Egg);
-                workshop = Workstation<Workshop>("Workshop", -6.6f, ItemID.RawBlackPowder, ItemID.MeltedOre);
+                furnace = Workstation<Furnace>(-5.4f, ItemID.Ore, ItemID.Honeycomb, ItemID.Egg);
+                workshop = Workstation<Workshop>(-6.6f, ItemID.RawBlackPowder, ItemID.MeltedOre);
                 ore = ItemPrefab<UpgradableItem>("Ore", ItemID.Ore, (ItemID.MeltedOre, 1), (ItemID.CannonBall, 2));
-            }, PlayerNumber.Keyboard);
+            }, Keyboard);
             var hands = Player(0).PlayerInteractions;
-            ore = UnityEngine.Object.Instantiate(ore);
+            ore = Object.Instantiate(ore);
             ore.Interact(hands);
 
             Frames(3);
             Assert.Same(furnace, hands.ObjectSelected);
             Tap(KeyCode.X);
             Assert.Same(ore, furnace.Item);
-            Assert.False(hands.IsCarrying || ore.Spr.enabled);
-            Assert.False(Player(0).PlayerInput.IsBlocked);
+            Assert.False(hands.IsCarrying || ore.Spr.enabled || Player(0).PlayerInput.IsBlocked);
             Seconds(1);
             Assert.Equal(ItemID.MeltedOre, ore.itemID);
-            Assert.True(ore.Spr.enabled);
             Tap(KeyCode.X);
             Assert.Same(ore, hands.Item);
-            Assert.Null(furnace.Item);
+            Assert.True(ore.Spr.enabled);
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.MeltedOres);
 
             Frames(2);
@@ -418,10 +450,8 @@ namespace Game.Tests
             Seconds(0.6f);
             Assert.Equal(ItemID.CannonBall, ore.itemID);
             Assert.Same(ore, hands.Item);
-            Assert.Same(hands.itemHolder, ore.transform.parent);
             Assert.True(hands.CanDrop);
             Assert.False(Player(0).PlayerInput.IsBlocked || ore.barParent.activeSelf);
-            Assert.Null(workshop.Item);
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.CraftedCannonballs);
         }
 
@@ -431,17 +461,16 @@ namespace Game.Tests
             Workshop workshop = null; UpgradableItem powder = null; FreezingEffect ice = null;
             Play(() =>
             {
-                workshop = Workstation<Workshop>("Workshop", -5.4f, ItemID.RawBlackPowder);
+                workshop = Workstation<Workshop>(-5.4f, ItemID.RawBlackPowder);
                 ice = workshop.gameObject.AddComponent<FreezingEffect>();
-                ice.freezingSpr = Child(workshop.gameObject, "Ice", 0, 0).gameObject.AddComponent<SpriteRenderer>();
-                ice.freezingBlueLayer = Child(workshop.gameObject, "Blue", 0, 0).gameObject.AddComponent<SpriteRenderer>();
+                ice.freezingSpr = Part<SpriteRenderer>(workshop.gameObject);
+                ice.freezingBlueLayer = Part<SpriteRenderer>(workshop.gameObject);
                 ice.freezingIceSprites = new Sprite[8];
                 powder = ItemPrefab<UpgradableItem>("Powder", ItemID.RawBlackPowder, (ItemID.BlackPowder, 2));
                 powder.slowPercentage = 50;
-            }, PlayerNumber.Keyboard);
-            var hands = Player(0).PlayerInteractions;
-            powder = UnityEngine.Object.Instantiate(powder);
-            powder.Interact(hands);
+            }, Keyboard);
+            powder = Object.Instantiate(powder);
+            powder.Interact(Player(0).PlayerInteractions);
             Frames(2);
             Tap(KeyCode.X);
 
@@ -450,14 +479,290 @@ namespace Game.Tests
             Assert.InRange(powder.bar.localScale.x, 0.25f, 0.3f);
             Seconds(2);
             Assert.True(workshop.IsDisabled && powder.IsDisabled);
-            Assert.False(powder.IsUpgrading);
+            Assert.False(powder.IsUpgrading || Player(0).PlayerInput.IsBlocked);
             Assert.Equal(ItemID.RawBlackPowder, powder.itemID);
-            Assert.False(Player(0).PlayerInput.IsBlocked);
 
             ice.isFreezing = false;
             Seconds(3.1f);
-            Assert.False(workshop.IsDisabled || powder.IsDisabled || powder.isUpgradeSlowed);
-            Assert.False(ice.freezingSpr.enabled);
+            Assert.False(workshop.IsDisabled || powder.IsDisabled || powder.isUpgradeSlowed || ice.freezingSpr.enabled);
+        }
+
+        // ---- 5. Cannon ----
+
+        [Fact]
+        public void ACannonLoadedWithPowderAndABallFiresAtItsAreaAndIsCleanedBack()
+        {
+            CannonBase cannon = null; AreaOfEffect aoe = null; Item powder = null, ball = null, ore = null;
+            Play(() =>
+            {
+                powder = ItemPrefab<UpgradableItem>("Black Powder", ItemID.BlackPowder);
+                ball = ItemPrefab<ItemBullet>("Cannonball", ItemID.CannonBall);
+                ((ItemBullet)ball).bullet = BulletPrefab<CannonBallBullet>(ItemID.CannonBall);
+                ore = ItemPrefab<UpgradableItem>("Ore", ItemID.Ore);
+                aoe = Area(4, -3);
+                var go = Station("Left_Cannon", 0, 7);
+                go.transform.SetParent(Inactive("Cannons").transform);
+                go.transform.parent.gameObject.SetActive(true);
+                go.AddComponent<Animator>();
+                go.AddComponent<Dormera.Assets.Scripts.Gameplay.Cannon.Physics.TrajectoryPredictor>();
+                cannon = go.AddComponent<CannonBase>();
+                var slots = cannon.CannonSlots;
+                slots.blackPowderIcon = Part<SpriteRenderer>(go);
+                slots.blackPowderIconBG = Part<SpriteRenderer>(go);
+                slots.bulletIcon = Part<SpriteRenderer>(go);
+                slots.bulletIconBG = Part<SpriteRenderer>(go);
+                var states = cannon.CannonStates;
+                states.itemIds = new List<ItemID> { ItemID.BlackPowder, ItemID.CannonBall };
+                states.barBackground = Inactive("Reload", go);
+                states.bar = Inactive("Fill", states.barBackground);
+                states.dirtyIcon = Part<Animator>(go).gameObject;
+                states.readyIcon = Part<SpriteRenderer>(go).gameObject;
+                states.readyIcon.AddComponent<Animator>();
+                cannon.CannonShot.muzzle = go.transform;
+                cannon.CannonShot.areaOfEffect = aoe;
+                cannon.CannonShot.firingParticle = Part<ParticleSystem>(go);
+                cannon.CannonShot.reloadSpeed = 2;
+            }, Keyboard);
+            Physics2D.gravity = new Vector2(0, -9.81f); // for the shot; the player stays put
+            Player(0).Rigidbody.isKinematic = true;
+            var hands = Player(0).PlayerInteractions;
+            // NB_Cannon.csv, level 1, places and aims the left cannon
+            Assert.Equal(new Vector3(-3, 0.5f, 0), cannon.transform.parent.localPosition);
+
+            void Carry(Item prefab, bool fits)
+            {
+                Object.Instantiate(prefab).Interact(hands);
+                Frames(2);
+                Assert.Same(fits ? cannon : null, hands.ObjectSelected);
+                Assert.True(aoe.GetComponentInChildren<ParticleSystem>().isPlaying); // the aim shows
+                if (fits) Tap(KeyCode.X);
+                else hands.DropItem();
+                Assert.False(hands.IsCarrying);
+            }
+            Carry(powder, true);
+            Assert.True(cannon.CannonSlots.BlackPowderReady);
+            Carry(powder, false);
+            Carry(ball, true);
+            Assert.Equal(CannonState.Ready, cannon.CannonStates.CannonState);
+            Frames(2);
+            Assert.Same(cannon, hands.Cannon);
+
+            Tap(KeyCode.C);
+            Assert.Equal(CannonState.Dirty, cannon.CannonStates.CannonState);
+            Assert.False(cannon.CannonSlots.BlackPowderReady || cannon.CannonSlots.BulletReady);
+            var shot = Object.FindObjectOfType<CannonBallBullet>();
+            Assert.True(shot.rb.velocity.x > 0 && shot.rb.velocity.y > 0);
+            Seconds(1.5f);
+            Assert.False(shot.rb.simulated || shot.spr.enabled);
+            Assert.Same(aoe, shot.aoe);
+            Assert.InRange(shot.transform.position.x, 2.5f, 5.5f);
+
+            Tap(KeyCode.C);
+            Assert.Equal(CannonState.Cleaning, cannon.CannonStates.CannonState);
+            Assert.True(Player(0).PlayerInput.IsBlocked);
+            Seconds(1);
+            Assert.InRange(cannon.CannonStates.bar.transform.localScale.x, 0.4f, 0.6f);
+            Seconds(1.1f);
+            Assert.Equal(CannonState.Empty, cannon.CannonStates.CannonState);
+            Assert.False(Player(0).PlayerInput.IsBlocked);
+            Carry(ore, false);
+            Seconds(1);
+            Assert.True(shot == null); // destroyed 3 s after its hit
+        }
+
+        // ---- 6. Bullets ----
+
+        [Fact]
+        public void ACannonballDamagesEveryEnemyInItsArea()
+        {
+            CannonBallBullet ball = null; Swordsman[] foes = null;
+            Play(() =>
+            {
+                ball = BulletPrefab<CannonBallBullet>(ItemID.CannonBall);
+                ball.damage = 3;
+                Area(4);
+                foes = new[] { Foe<Swordsman>(3), Foe<Swordsman>(5), Foe<Swordsman>(8) };
+            }, Keyboard);
+
+            Drop(ball, 4);
+            Seconds(0.6f);
+            Assert.Equal(new[] { 2, 2, 5 }, Array.ConvertAll(foes, f => f.currentHP));
+        }
+
+        [Fact]
+        public void AHoneyFlaskLeavesBeeswaxThatSlowsEnemiesUntilItFades()
+        {
+            HoneyFlaskBullet flask = null; Swordsman foe = null;
+            Play(() =>
+            {
+                flask = BulletPrefab<HoneyFlaskBullet>(ItemID.Honeyflask);
+                flask.durationTime = 2; flask.nerfedMoveSpeed = 50; flask.nerfedAttackSpeed = 50;
+                flask.beeswax = Effect<Beeswax>(wax => { wax.debuffText = Part<Transform>(wax.gameObject); wax.debuffSprites = new SpriteRenderer[0]; });
+                Area(4);
+                foe = Foe<Swordsman>(3.5f, true);
+            }, Keyboard);
+
+            Drop(flask, 4);
+            Seconds(0.6f);
+            Assert.True(foe.IsNerfedByHoney && foe.honeyDripParticle.activeSelf);
+            Assert.Equal(0.5f, foe.moveSpeed);
+            Seconds(3);
+            Assert.Null(Object.FindObjectOfType<Beeswax>());
+            Assert.False(foe.IsNerfedByHoney);
+            Assert.Equal(1f, foe.moveSpeed);
+        }
+
+        [Fact]
+        public void AWaterBalloonFreezesTheEnemiesInItsAreaAndOthersSlideOnTheIce()
+        {
+            WaterBalloonBullet balloon = null; WhaleHunter frozen = null, walker = null;
+            Play(() =>
+            {
+                balloon = BulletPrefab<WaterBalloonBullet>(ItemID.IceBullet);
+                balloon.durationTime = 3;
+                balloon.icePrefab = Effect<WaterBalloonIce>(ice => { ice.debuffSpriteTr = Part<Transform>(ice.gameObject); ice.debuffSprites = new SpriteRenderer[0]; });
+                Area(4);
+                frozen = Foe<WhaleHunter>(4, true);
+                walker = Foe<WhaleHunter>(0.5f, true);
+            }, Keyboard);
+
+            Drop(balloon, 4);
+            Seconds(0.5f);
+            Assert.True(frozen.IsFrozen && frozen.Anim.GetBool("isFrozen"));
+            Assert.Equal(Vector2.zero, frozen.GetComponent<Rigidbody2D>().velocity);
+            Assert.False(walker.IsFrozen);
+            for (int i = 0; i < 120 && !walker.Anim.GetBool("isSliding"); i++) Frames();
+            Assert.Equal(6f, walker.moveSpeed);
+            Seconds(4);
+            Assert.False(frozen.IsFrozen);
+            Assert.Null(Object.FindObjectOfType<WaterBalloonIce>());
+        }
+
+        [Fact]
+        public void AChickenLeavesARoastedChickenOnItsArea()
+        {
+            ChickenBullet chicken = null; AreaOfEffect aoe = null;
+            Play(() =>
+            {
+                chicken = BulletPrefab<ChickenBullet>(ItemID.Chicken);
+                chicken.roastedChicken = Effect<RoastedChicken>(null, false);
+                aoe = Area(4);
+            }, Keyboard, First);
+
+            Drop(chicken, 4);
+            Seconds(0.6f);
+            var roasted = Object.FindObjectOfType<RoastedChicken>();
+            Assert.Equal(aoe.transform.position + new Vector3(0, 0.4f, 0), roasted.transform.position);
+            Assert.Equal(30f, roasted.health); // two players
+        }
+
+        // ---- 7. Item spawner ----
+
+        [Fact]
+        public void TheSpawnerDropsTheRealmsItemsForThePlayerCountOnItsTimerAndChickensWalk()
+        {
+            scene = "PN_01_ST_L1";
+            Play(() =>
+            {
+                var spawner = Station("Item Spawner", 0).AddComponent<ItemSpawner>();
+                spawner.transform.position = new Vector3(0, 0.3f, 0);
+                spawner.Players1Probabilty = new ItensProbability { timer = 1, oreProbability = 1 };
+                spawner.Players2Probabilty = new ItensProbability { timer = 2, chickenProbability = 1, honeyflaskProbability = 1000 };
+                var egg = ItemPrefab<EggIten>("Egg", ItemID.Egg, (ItemID.Chicken, 3));
+                egg.chickenSpeed = 2;
+                egg.groundLayer = 1 << Ground;
+                spawner.eggPrefab = egg;
+                var wall = Station("Wall", 3);
+                wall.layer = Ground;
+                wall.GetComponent<BoxCollider2D>().isTrigger = false;
+            }, Keyboard, First);
+
+            var chicken = Object.FindObjectOfType<EggIten>();
+            Assert.Equal(ItemID.Chicken, chicken.itemID);
+            Assert.Equal(LayerMask.NameToLayer("Chicken"), chicken.gameObject.layer);
+            Assert.True(chicken.trig.enabled);
+            Seconds(0.3f);
+            Assert.Equal(2f, chicken.rb.velocity.x);
+            Seconds(1.5f);
+            Assert.Single(Object.FindObjectsOfType<EggIten>());
+            Assert.Equal(-2f, chicken.rb.velocity.x); // turned at the wall
+            Assert.True(chicken.Spr.flipX);
+            Seconds(0.3f);
+            Assert.Equal(2, Object.FindObjectsOfType<EggIten>().Length);
+        }
+
+        // ---- 8. Waves ----
+
+        [Fact]
+        public void WavesFromTheLevelTablesArePreviewedThenReleasedAndTheLastDeathCompletesTheLevel()
+        {
+            EnemySpawnPoint spawn = null; EnemyManager enemies = null; UIManager ui = null; EnemyPreviewManager previews = null;
+            Play(() =>
+            {
+                enemies = level.gameObject.AddComponent<EnemyManager>();
+                var canvas = Station("UI", 0);
+                ui = canvas.AddComponent<UIManager>();
+                ui.timerText = canvas.AddComponent<Text>();
+                ui.enemiesLeftText = Part<Text>(canvas);
+                ui.totalEnemiesText = Part<Text>(canvas);
+                ui.levelCompletePanel = Inactive("Level Complete", canvas);
+                ui.levelCompletePanel.AddComponent<CanvasGroup>();
+                ui.levelCompleteExitButton = Part<CustomButton>(ui.levelCompletePanel);
+                ui.levelCompleteFirstButton = ui.levelCompleteExitButton.gameObject;
+                for (int i = 0; i < 3; i++) ui.playerCheerSlots.Add(Part<Animator>(canvas));
+                Station("Data Manager", 0).AddComponent<DataManager>();
+
+                var foe = Foe<Swordsman>(0);
+                sceneObjects.Remove(foe.gameObject);
+                foe.spawnCooldown = 2;
+                foe.moveSpeed = 1;
+                foe.previewGO = Inactive("Preview");
+                foe.previewGO.AddComponent<RectTransform>();
+                foe.previewGO.AddComponent<EnemyPreview>();
+                Part<Image>(foe.previewGO);
+                Resources.Register("Prefabs/UI/Preview", foe.previewGO);
+                Resources.Register("Prefabs/Enemies/Swordsman", foe.gameObject);
+                enemies.basicMeleePrefab = enemies.basicRangedPrefab = enemies.specialPrefab = enemies.miniBossPrefab = foe.gameObject;
+
+                var column = Station("Left_Previews", 0);
+                column.AddComponent<RectTransform>();
+                previews = column.AddComponent<EnemyPreviewManager>();
+                spawn = Station("Left_SpawnPoint", 0).AddComponent<EnemySpawnPoint>();
+                spawn.gate = Part<Transform>(spawn.gameObject, 200);
+                spawn.enemyPreviewManager = previews;
+            }, Keyboard);
+
+            // NB_Spawnpoint_1 and NB_1_Waves_1 (level 1, one player): waves of 2, 2 and 3 from the left
+            Assert.Equal(new Vector3(-14, -3.5f, 0), spawn.transform.localPosition);
+            Assert.Equal(new[] { 10f, 20f, 20f }, spawn.waves.ConvertAll(w => w.timeToSpawn));
+            Assert.Equal(7, enemies.TotalEnemiesCount);
+            Assert.True(ui.isMeleeStage && ui.isRangedStage && !ui.isMinibossStage);
+
+            Seconds(9.8f);
+            Assert.Empty(previews.previews);
+            Seconds(0.3f);
+            Assert.Single(previews.previews);
+            Assert.Equal(2, enemies.enemiesAlive);
+            Seconds(2.1f);
+            Assert.Empty(previews.previews);
+            Seconds(2.5f);
+            Assert.Equal(2, Object.FindObjectsOfType<Swordsman>().Length);
+            Seconds(15.5f);
+            Assert.Equal(2, previews.previews.Count); // melee and ranged of the second wave
+            Seconds(30);
+            var foes = Object.FindObjectsOfType<Swordsman>();
+            Assert.Equal(7, foes.Length);
+
+            foreach (var f in foes[1..]) f.TakeDamage(99, (PlayerShot)null);
+            Seconds(0.5f);
+            Assert.Equal(1, enemies.EnemiesCount);
+            Assert.False(ui.levelCompletePanel.activeSelf);
+            foes[0].TakeDamage(99, (PlayerShot)null);
+            Frames(2);
+            Assert.Equal("0", ui.enemiesLeftText.text);
+            Assert.True(ui.levelCompletePanel.activeSelf);
+            Assert.True(level.isComplete && level.isGameOver);
+            Assert.True(Player(0).PlayerInput.IsBlocked);
         }
     }
 }

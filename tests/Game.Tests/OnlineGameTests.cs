@@ -37,8 +37,6 @@ namespace Game.Tests
             game = gm.AddComponent<GameManager>();
             game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
             gm.SetActive(true);
-            foreach (var c in game.characterDatabase.Characters)
-                c.AnimatorController = c.CheerController = Resources.Load<RuntimeAnimatorController>("Prefabs/Characters/" + c.CharacterName);
             var mine = game.characterDatabase.Characters[3];
             game.SelectedPlayerCharacterOnline = new PlayerCharacter(mine.Id, mine.CharacterName, mine.CharacterId, mine.Color, null, null, null, null, 0, "ALI", null);
             game.SetLevel(Level, "Noobland Castle 2", 0, 1);
