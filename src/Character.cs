@@ -22,8 +22,6 @@ public class Character
 
     public bool WasSelected { get; set; }
 
-    public Character() {}
-
     public Character(int id, string characterName, CharacterId characterId, Color color, Sprite characterSprite, Sprite lockedCharacterSprite,
                      RuntimeAnimatorController animatorController, RuntimeAnimatorController cheerController, RuntimeAnimatorController idleDisplayController)
     {

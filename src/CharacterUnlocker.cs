@@ -1,7 +1,6 @@
 /*
  * The panel that announces a newly unlocked character at the end of a level. UIManager activates
- * it and calls UnlockCharacter, which shows the character's picture and localized name; Close,
- * the panel's button, hides it again.
+ * it and calls UnlockCharacter, which shows the character's picture and localized name.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,10 +14,5 @@ public class CharacterUnlocker : MonoBehaviour
     {
         characterImage.sprite = character.CharacterSprite;
         characterName.text = LocalizationText.GetText(character.CharacterName);
-    }
-
-    public void Close()
-    {
-        gameObject.SetActive(false);
     }
 }

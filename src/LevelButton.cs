@@ -25,7 +25,6 @@ public class LevelButton : CustomButton
     public Realm realm;
     public LevelId levelId;
     public int levelIndex;
-    public bool isBossLevel;
     public bool isBranchLevel;
     public bool isChallengeLevel;
     public Sprite levelPreviewSprite;

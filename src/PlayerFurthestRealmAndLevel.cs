@@ -1,12 +1,9 @@
 /// <summary>
-/// A room player's furthest realm and level with the progression of each realm, as read from the
-/// player's custom properties.
+/// A room player's progression of each realm, as read from the player's custom properties; the
+/// furthest realm and level it is given are not kept.
 /// </summary>
 public class PlayerFurthestRealmAndLevel
 {
-    public string PlayerName { get; private set; }
-    public Realm FurthestRealm { get; private set; }
-    public int FurthestLevel { get; private set; }
     public LevelData[] NooblandLevelProgression { get; private set; }
     public LevelData[] TrollmeriaLevelProgression { get; private set; }
     public LevelData[] PunsylvaniaLevelProgression { get; private set; }
@@ -14,9 +11,6 @@ public class PlayerFurthestRealmAndLevel
     public PlayerFurthestRealmAndLevel(string playerName, Realm furthestRealm, int furthestLevel,
         LevelData[] nooblandLevels, LevelData[] trollmeriaLevels, LevelData[] punsylvaniaLevels)
     {
-        PlayerName = playerName;
-        FurthestRealm = furthestRealm;
-        FurthestLevel = furthestLevel;
         NooblandLevelProgression = nooblandLevels;
         TrollmeriaLevelProgression = trollmeriaLevels;
         PunsylvaniaLevelProgression = punsylvaniaLevels;

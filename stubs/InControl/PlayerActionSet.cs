@@ -24,20 +24,6 @@ namespace InControl
             return action;
         }
 
-        /// <summary>The bindings as text, one action a line: Name=Key,Key.</summary>
-        public string Save()
-        {
-            var data = new StringBuilder();
-            foreach (var action in actions)
-            {
-                var keys = new List<string>();
-                foreach (var binding in action.bindings)
-                    keys.Add(binding.Name);
-                data.Append(action.Name).Append('=').Append(string.Join(",", keys)).Append('\n');
-            }
-            return data.ToString();
-        }
-
         /// <summary>Replaces the bindings of each action named in Save's text; null or empty text keeps the defaults.</summary>
         public void Load(string data)
         {

@@ -7,8 +7,6 @@ namespace ExitGames.Client.Photon
     {
         public Hashtable() { }
 
-        public Hashtable(int x) : base(x) { }
-
         public new object this[object key]
         {
             get

@@ -124,11 +124,6 @@ public static class PhotonNetwork
         get { return room == null ? new[] { localPlayer } : room.players.ToArray(); }
     }
 
-    public static PhotonPlayer[] otherPlayers
-    {
-        get { return room == null ? new PhotonPlayer[0] : room.players.FindAll(p => !p.IsLocal).ToArray(); }
-    }
-
     public static string playerName
     {
         get { return localPlayer.NickName; }
@@ -270,18 +265,6 @@ public static class PhotonNetwork
             phase = Phase.Disconnected;
             PhotonMessages.Broadcast("OnDisconnectedFromPhoton");
         });
-    }
-
-    public static bool JoinLobby()
-    {
-        if (phase != Phase.OnMaster)
-            return false;
-        Enqueue(() =>
-        {
-            if (phase == Phase.OnMaster)
-                EnterLobby();
-        });
-        return true;
     }
 
     /// <summary>The rooms of the lobby, as last listed (OnReceivedRoomListUpdate).</summary>

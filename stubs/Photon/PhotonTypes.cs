@@ -113,11 +113,6 @@ public class PhotonStream
         }
         return readData[currentItem++];
     }
-
-    internal object[] ToArray()
-    {
-        return write ? writeData.ToArray() : readData;
-    }
 }
 
 /// <summary>The settings of a room when it is created.</summary>
@@ -144,12 +139,6 @@ public class TypedLobby
     {
         Name = string.Empty;
         Type = LobbyType.Default;
-    }
-
-    public TypedLobby(string name, LobbyType type)
-    {
-        Name = name;
-        Type = type;
     }
 }
 

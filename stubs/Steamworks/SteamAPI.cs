@@ -115,13 +115,6 @@ namespace Steamworks
             SteamBackend.Lobby lobby = SteamBackend.FindLobby(steamIDLobby);
             return lobby == null ? 0 : lobby.members.Count;
         }
-
-        public static CSteamID GetLobbyOwner(CSteamID steamIDLobby)
-        {
-            SteamBackend.RequireInit();
-            SteamBackend.Lobby lobby = SteamBackend.FindLobby(steamIDLobby);
-            return lobby == null ? new CSteamID(0) : lobby.owner;
-        }
     }
 
     public static class SteamFriends
@@ -158,14 +151,6 @@ namespace Steamworks
     /// <summary>The local user's stats and achievements, kept in memory.</summary>
     public static class SteamUserStats
     {
-        /// <summary>Asks for the stats: UserStatsReceived_t.</summary>
-        public static bool RequestCurrentStats()
-        {
-            SteamBackend.RequireInit();
-            SteamBackend.Post(new UserStatsReceived_t { m_nGameID = SteamBackend.GameId, m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamBackend.localUser });
-            return true;
-        }
-
         public static bool GetStat(string pchName, out int pData)
         {
             SteamBackend.RequireInit();

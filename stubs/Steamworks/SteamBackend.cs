@@ -56,12 +56,6 @@ namespace Steamworks
             get { return overlayInviteDialogs.AsReadOnly(); }
         }
 
-        /// <summary>Stand-in only: makes the user a friend of the local user (HasFriend).</summary>
-        public static void AddFriend(CSteamID user)
-        {
-            friends.Add(user);
-        }
-
         /// <summary>Stand-in only: another user creates a lobby, with its metadata.</summary>
         public static CSteamID CreateLobbyAs(CSteamID owner, ELobbyType type, int maxMembers, IDictionary<string, string> data = null)
         {
@@ -72,24 +66,6 @@ namespace Steamworks
                     lobby.data[pair.Key] = pair.Value;
             }
             return lobby.id;
-        }
-
-        /// <summary>Stand-in only: another user enters the lobby; returns the response it got.</summary>
-        public static EChatRoomEnterResponse JoinLobbyAs(CSteamID user, CSteamID lobby)
-        {
-            return Enter(user, lobby);
-        }
-
-        /// <summary>Stand-in only: another user leaves the lobby (ownership passes on; an empty lobby goes).</summary>
-        public static void LeaveLobbyAs(CSteamID user, CSteamID lobby)
-        {
-            Leave(user, lobby);
-        }
-
-        /// <summary>Stand-in only: a friend invites the local user into the lobby: LobbyInvite_t.</summary>
-        public static void SendInvite(CSteamID fromUser, CSteamID lobby)
-        {
-            Post(new LobbyInvite_t { m_ulSteamIDUser = fromUser.m_SteamID, m_ulSteamIDLobby = lobby.m_SteamID, m_ulGameID = GameId });
         }
 
         /// <summary>Stand-in only: the local user accepts a friend's invite (or joins the friend) in the overlay: GameLobbyJoinRequested_t.</summary>

@@ -105,8 +105,6 @@ namespace Steamworks
     public struct LobbyEnter_t
     {
         public ulong m_ulSteamIDLobby;
-        public uint m_rgfChatPermissions;
-        public bool m_bLocked;
         /// <summary>An EChatRoomEnterResponse.</summary>
         public uint m_EChatRoomEnterResponse;
     }
@@ -114,9 +112,6 @@ namespace Steamworks
     /// <summary>A friend invited the local user into a lobby.</summary>
     public struct LobbyInvite_t
     {
-        public ulong m_ulSteamIDUser;
-        public ulong m_ulSteamIDLobby;
-        public ulong m_ulGameID;
     }
 
     /// <summary>The local user accepted an invite or chose to join a friend's lobby, from the overlay or friends list.</summary>
@@ -124,14 +119,6 @@ namespace Steamworks
     {
         public CSteamID m_steamIDLobby;
         public CSteamID m_steamIDFriend;
-    }
-
-    /// <summary>The result of SteamUserStats.RequestCurrentStats.</summary>
-    public struct UserStatsReceived_t
-    {
-        public ulong m_nGameID;
-        public EResult m_eResult;
-        public CSteamID m_steamIDUser;
     }
 
     /// <summary>The result of SteamUserStats.StoreStats.</summary>

@@ -17,11 +17,6 @@ namespace UniLinq
             return System.Linq.Enumerable.Any(source, predicate);
         }
 
-        public static bool Contains<TSource>(this IEnumerable<TSource> source, TSource value)
-        {
-            return System.Linq.Enumerable.Contains(source, value);
-        }
-
         public static int Count<TSource>(this IEnumerable<TSource> source)
         {
             return System.Linq.Enumerable.Count(source);

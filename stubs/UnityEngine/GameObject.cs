@@ -66,8 +66,6 @@ namespace UnityEngine
             if (now) World.Activate(this); else World.Deactivate(this);
         }
 
-        public bool CompareTag(string tag) { return this.tag == tag; }
-
         // ---- AddComponent ----
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -127,13 +125,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
 
         public T[] GetComponents<T>()
         {
@@ -195,8 +186,6 @@ namespace UnityEngine
             foreach (var c in GetComponentsInChildren(typeof(T), includeInactive)) results.Add((T)(object)c);
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
         public Component GetComponentInParent(Type type, bool includeInactive = false)
         {
             for (var t = _transform; t != null; t = t.m_parent)
@@ -211,47 +200,13 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive = false) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            for (var t = _transform; t != null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) list.AddRange(t.m_gameObject.GetComponents(type));
-            return list.ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            foreach (var c in GetComponentsInParent(typeof(T), includeInactive)) list.Add((T)(object)c);
-            return list.ToArray();
-        }
-
         // ---- Messages ----
         public void SendMessage(string methodName) { Send(methodName, null, false, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options); }
-
-        public void BroadcastMessage(string methodName) { Broadcast(methodName, null, false, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { Broadcast(methodName, parameter, true, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { Broadcast(methodName, null, false, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Broadcast(methodName, parameter, true, options); }
 
         void Send(string methodName, object value, bool hasArg, SendMessageOptions options)
         {
             if (!Deliver(methodName, value, hasArg) && options == SendMessageOptions.RequireReceiver) NoReceiver(methodName);
-        }
-
-        void Broadcast(string methodName, object value, bool hasArg, SendMessageOptions options)
-        {
-            if (!DeliverTree(methodName, value, hasArg) && options == SendMessageOptions.RequireReceiver) NoReceiver(methodName);
-        }
-
-        bool DeliverTree(string methodName, object value, bool hasArg)
-        {
-            bool any = Deliver(methodName, value, hasArg);
-            foreach (var child in _transform.m_children.ToArray()) any |= child.m_gameObject.DeliverTree(methodName, value, hasArg);
-            return any;
         }
 
         /// <summary>Calls the method on every MonoBehaviour of this (active) GameObject, enabled or not.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input: keys, named buttons and axes fed by the host (stand-in-only Press/Release/SetButton/SetAxis); Down/Up hold for the next frame only.
+// Stand-in for Unity's Input: keys and named buttons fed by the host (stand-in-only Press/Release/SetButton); Down/Up hold for the next frame only.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,9 +9,7 @@ namespace UnityEngine
         static HashSet<KeyCode> _downNext = new HashSet<KeyCode>(), _upNext = new HashSet<KeyCode>();
         static HashSet<KeyCode> _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
         static readonly HashSet<string> HeldButtons = new HashSet<string>();
-        static HashSet<string> _buttonDownNext = new HashSet<string>(), _buttonUpNext = new HashSet<string>();
-        static HashSet<string> _buttonDown = new HashSet<string>(), _buttonUp = new HashSet<string>();
-        static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+        static HashSet<string> _buttonDownNext = new HashSet<string>(), _buttonDown = new HashSet<string>();
 
         /// <summary>Stand-in-only: the key goes down (GetKeyDown is true in the next frame).</summary>
         public static void Press(KeyCode key) { if (Held.Add(key)) _downNext.Add(key); }
@@ -23,43 +21,33 @@ namespace UnityEngine
         public static void SetButton(string buttonName, bool pressed)
         {
             if (pressed) { if (HeldButtons.Add(buttonName)) _buttonDownNext.Add(buttonName); }
-            else if (HeldButtons.Remove(buttonName)) _buttonUpNext.Add(buttonName);
+            else HeldButtons.Remove(buttonName);
         }
-
-        /// <summary>Stand-in-only: the value of a named axis (e.g. "Horizontal").</summary>
-        public static void SetAxis(string axisName, float value) { Axes[axisName] = value; }
 
         public static bool GetKey(KeyCode key) { return Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
 
-        public static bool GetButton(string buttonName) { return HeldButtons.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return _buttonDown.Contains(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return _buttonUp.Contains(buttonName); }
-
-        public static float GetAxis(string axisName) { return Axes.TryGetValue(axisName, out var v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static bool anyKey { get { return Held.Count > 0 || HeldButtons.Count > 0; } }
-        public static bool anyKeyDown { get { return _down.Count > 0 || _buttonDown.Count > 0; } }
 
         internal static void BeginFrame()
         {
             _down = _downNext; _downNext = new HashSet<KeyCode>();
             _up = _upNext; _upNext = new HashSet<KeyCode>();
             _buttonDown = _buttonDownNext; _buttonDownNext = new HashSet<string>();
-            _buttonUp = _buttonUpNext; _buttonUpNext = new HashSet<string>();
         }
 
         internal static void EndFrame()
         {
-            _down.Clear(); _up.Clear(); _buttonDown.Clear(); _buttonUp.Clear();
+            _down.Clear(); _up.Clear(); _buttonDown.Clear();
         }
 
         internal static void Reset()
         {
-            Held.Clear(); HeldButtons.Clear(); Axes.Clear();
-            _downNext.Clear(); _upNext.Clear(); _buttonDownNext.Clear(); _buttonUpNext.Clear();
+            Held.Clear(); HeldButtons.Clear();
+            _downNext.Clear(); _upNext.Clear(); _buttonDownNext.Clear();
             EndFrame();
         }
     }

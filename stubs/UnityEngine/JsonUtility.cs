@@ -15,8 +15,6 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly Dictionary<Type, FieldInfo[]> FieldCache = new Dictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";

@@ -12,7 +12,6 @@ namespace UnityEngine
         public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes); } }
-        public byte[] bytes { get { return _bytes; } }
         public override string ToString() { return text; }
     }
 
@@ -60,8 +59,6 @@ namespace UnityEngine
             }
             foreach (var child in go.transform.m_children) Forget(child.m_gameObject);
         }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         readonly string _name;
         internal Scene(string name) { _name = name; }
         public string name { get { return _name; } }
-        public bool IsValid() { return _name != null; }
     }
 
     public static class SceneManager
@@ -31,7 +30,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return _active; }
 
         public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName); }
 
         /// <summary>The load happens at the end of the frame; the operation is done then.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
@@ -40,8 +38,6 @@ namespace UnityEngine.SceneManagement
             _pendingOperation = new AsyncOperation();
             return _pendingOperation;
         }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return LoadSceneAsync(sceneName); }
 
         internal static void RunPendingLoad()
         {
@@ -57,7 +53,6 @@ namespace UnityEngine.SceneManagement
 
             var old = _active;
             _active = new Scene(sceneName);
-            Time.LevelLoaded();
             sceneUnloaded?.Invoke(old);
             if (Builders.TryGetValue(sceneName, out var build)) build();
             sceneLoaded?.Invoke(_active, LoadSceneMode.Single);

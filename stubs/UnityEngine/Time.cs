@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float _deltaTime, _unscaledDeltaTime, _time, _unscaledTime, _fixedTime, _sinceLevelLoad;
+        static float _deltaTime, _unscaledDeltaTime, _time, _unscaledTime, _fixedTime;
         static bool _inFixedStep;
 
         public static float timeScale { get; set; } = 1f;
@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float time { get { return _inFixedStep ? _fixedTime : _time; } }
         /// <summary>The unscaled time stepped since the world started (frames are stepped, not clocked).</summary>
         public static float realtimeSinceStartup { get { return _unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return _sinceLevelLoad; } }
 
         internal static void BeginFrame(float dt)
         {
@@ -26,7 +25,6 @@ namespace UnityEngine
             _deltaTime = dt * timeScale;
             _time += _deltaTime;
             _unscaledTime += dt;
-            _sinceLevelLoad += _deltaTime;
         }
 
         internal static void BeginFixedStep()
@@ -38,11 +36,9 @@ namespace UnityEngine
 
         internal static void EndFixedStep() { _inFixedStep = false; }
 
-        internal static void LevelLoaded() { _sinceLevelLoad = 0f; }
-
         internal static void Reset()
         {
-            _deltaTime = _unscaledDeltaTime = _time = _unscaledTime = _fixedTime = _sinceLevelLoad = 0f;
+            _deltaTime = _unscaledDeltaTime = _time = _unscaledTime = _fixedTime = 0f;
             _inFixedStep = false;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;

@@ -18,8 +18,6 @@ namespace UnityEngine.EventSystems
 
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
 
-        public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
-
         /// <summary>The event system's selection; setting it selects through that event system.</summary>
         public GameObject selectedObject
         {

@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
 
         private GameObject m_FirstSelected;
-        private bool m_sendNavigationEvents = true;
 
         private GameObject m_CurrentSelected;
         private BaseInputModule m_CurrentInputModule;
@@ -22,8 +21,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-        public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
-        public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
 
         /// <summary>True while SetSelectedGameObject is sending its deselect and select events.</summary>
         public bool alreadySelecting { get { return m_SelectionGuard; } }

@@ -33,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { Add(call); }
-        public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke()
         {
             foreach (var call in Snapshot()) ((UnityAction)call)();
@@ -44,7 +43,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0)
         {
             foreach (var call in Snapshot()) ((UnityAction<T0>)call)(arg0);
@@ -54,11 +52,5 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var call in Snapshot()) ((UnityAction<T0, T1>)call)(arg0, arg1);
-        }
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine
             { "LiquidSurface", 8 }, { "Item", 9 }, { "GrabbedItem", 10 }, { "Chicken", 11 },
         };
 
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
@@ -27,17 +25,6 @@ namespace UnityEngine
         {
             int layer;
             return layerName != null && s_Layers.TryGetValue(layerName, out layer) ? layer : -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

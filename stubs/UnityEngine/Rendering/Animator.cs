@@ -53,6 +53,5 @@ namespace UnityEngine
         public void ResetTrigger(string name) { m_Bools[name] = false; }
 
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex) { float w; return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : (layerIndex == 0 ? 1f : 0f); }
     }
 }

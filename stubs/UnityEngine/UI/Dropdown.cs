@@ -44,7 +44,6 @@ namespace UnityEngine.UI
         private readonly List<Toggle> m_Items = new List<Toggle>();
 
         public RectTransform template { get { return m_Template; } set { m_Template = value; } }
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; } }
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 

@@ -79,10 +79,6 @@ namespace UnityEngine.UI
         private bool hasSelection;
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
         public Animator animator { get { return GetComponent<Animator>(); } }
 
