@@ -1,4 +1,4 @@
-// Stand-in for InControl's PlayerActionSet and PlayerAction: named actions over key bindings, saved to and loaded from a string.
+// Stand-in for InControl's PlayerActionSet and PlayerAction: named actions over key bindings, loaded from a saved string.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -24,7 +24,7 @@ namespace InControl
             return action;
         }
 
-        /// <summary>Replaces the bindings of each action named in Save's text; null or empty text keeps the defaults.</summary>
+        /// <summary>Replaces the bindings of each action named in the saved text (lines "Name=Key,Key"); null or empty text keeps the defaults.</summary>
         public void Load(string data)
         {
             if (string.IsNullOrEmpty(data))

@@ -17,10 +17,7 @@ namespace Game.Tests
 
         private GameManager BuildGameManager()
         {
-            var go = Inactive("Game Manager");
-            game = go.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            go.SetActive(true);
+            game = On(InactiveGameManager());
             Frames();
             return game;
         }
@@ -32,9 +29,7 @@ namespace Game.Tests
             BuildGameManager();
             game.SelectedLevelName = level;
             game.LoadCharacterScreenOnStart = true;
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             var title = new GameObject("Title Text").AddComponent<Text>();
             title.transform.SetParent(new GameObject("Background").transform);
@@ -222,9 +217,9 @@ namespace Game.Tests
 
         private static UniversalInputModule BuildEventSystem()
         {
-            var events = new GameObject("EventSystem");
-            events.AddComponent<EventSystem>();
-            return events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
+            events.SetActive(true);
+            return events.GetComponent<UniversalInputModule>();
         }
 
         private static T Cinematic<T>(out GameObject[] panels) where T : Component

@@ -3,7 +3,6 @@ using ExitGames.Client.Photon;
 using Steamworks;
 using Dormera.Assets.Scripts.Gameplay.Cannon.Physics;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -18,43 +17,22 @@ namespace Game.Tests
         private LevelStatistics stats;
         private readonly List<PlayerBase> players = new List<PlayerBase>();
 
-        private static T Add<T>(string name, GameObject parent = null) where T : Component
-        {
-            return Inactive(name, parent).AddComponent<T>();
-        }
-
-        private static T On<T>(T component) where T : Component
-        {
-            component.gameObject.SetActive(true);
-            return component;
-        }
-
         /// <summary>A two-player level: game manager, event system, scene details, two players, UI, level manager
         /// (castle 100) and the level statistics.</summary>
         private void BuildLevel(string scene)
         {
             SceneManager.LoadScene(scene);
             Frames();
-            game = Add<GameManager>("Game Manager");
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            game = InactiveGameManager();
             game.gameObject.AddComponent<AchievementController>();
             On(game);
-            var events = Add<EventSystem>("EventSystem");
-            events.gameObject.AddComponent<UniversalInputModule>();
-            On(events);
+            InactiveEventSystem().SetActive(true);
             var details = On(Add<StatisticsSceneDetails>("Details"));
             details.HasMelee = details.HasRanged = details.HasMiniBoss = details.HasSpecialist = details.HasSpecialBullet = true;
             for (int i = 0; i < 2; i++)
             {
-                game.selectedCharacters.Add(new PlayerCharacter(i, "lblTrainer", CharacterId.Trainer, Color.white, null, null, null, null, 0, "P" + i, null));
-                var body = Inactive("Player " + i);
-                body.AddComponent<BoxCollider2D>();
-                var player = body.AddComponent<PlayerBase>();
-                body.AddComponent<PlayerStatistics>();
-                player.PlayerMove.runEffect = Add<ParticleSystem>("Run", body);
-                player.PlayerMove.characterSettings = ScriptableObject.CreateInstance<CharacterSettings>();
-                player.PlayerController.groundCheck = body.transform;
-                player.PlayerController.playerIndication = Inactive("Indication", body).transform;
+                var player = InactiveTrainerPlayer(game, i);
+                var body = player.gameObject;
                 var com = player.PlayerCommunication;
                 com.materialsWheel = com.craftedWheel = com.needControllerSlots = com.craftControllerSlots = Inactive("Wheel", body);
                 com.honeyCombSprite = com.eggSprite = com.chickenSprite = com.honeyFlaskSprite = com.waterBalloonSprite

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using InControl;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -25,11 +24,9 @@ namespace Game.Tests
         /// spawn points, pause menu, floor and `build`'s objects). No solver holds bodies on the floor: gravity is off.</summary>
         private void Play(Action build, params PlayerNumber[] numbers)
         {
-            var gm = Inactive("Game Manager");
-            game = gm.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            gm.AddComponent<AchievementController>();
-            gm.SetActive(true);
+            game = InactiveGameManager();
+            game.gameObject.AddComponent<AchievementController>();
+            On(game);
             Frames();
             for (int i = 0; i < numbers.Length; i++)
             {
@@ -40,9 +37,7 @@ namespace Game.Tests
             CharacterPrefab();
             SceneManager.RegisterBuilder(scene, () =>
             {
-                var events = Inactive("EventSystem");
-                events.AddComponent<EventSystem>();
-                events.AddComponent<UniversalInputModule>();
+                var events = InactiveEventSystem();
                 var menus = Inactive("Level Menu");
                 menus.AddComponent<LevelMenuManager>().pauseScreenGo = Inactive("Pause", menus);
                 menus.transform.GetChild(0).gameObject.AddComponent<PauseScreen>();

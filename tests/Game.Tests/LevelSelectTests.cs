@@ -20,13 +20,7 @@ namespace Game.Tests
         /// <summary>The objects every scene keeps: the GameManager with the database and the DataManager.</summary>
         private void BuildManagers()
         {
-            var go = Inactive("Game Manager");
-            game = go.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            var dataGo = Inactive("Data Manager");
-            data = dataGo.AddComponent<DataManager>();
-            go.SetActive(true);
-            dataGo.SetActive(true);
+            game = GameAndDataManagers(out data);
             Frames();
         }
 
@@ -73,18 +67,12 @@ namespace Game.Tests
         private void BuildLevelSelect()
         {
             Prefs.Instance.KeyboardAsFirstPlayer = true;
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
-            var master = new GameObject("Master Panel").AddComponent<RectTransform>();
-            master.SetParent(canvas.transform, false);
+            var parents = RealmFlagParents(canvas, out var master);
+            var (nbParent, trParent, pnParent) = (parents[0], parents[1], parents[2]);
             var arrow = new GameObject("Arrow");
             arrow.AddComponent<RectTransform>();
-            var nbParent = new GameObject("Noobland").transform;
-            var trParent = new GameObject("Trollmeria").transform;
-            var pnParent = new GameObject("Punsylvania").transform;
-            foreach (var t in new[] { nbParent, trParent, pnParent }) t.SetParent(master, false);
             noobland.Clear();
             for (int i = 0; i < 4; i++) noobland.Add(Flag(nbParent, Realm.Noobland, i, false));
             branch = Flag(nbParent, Realm.Noobland, 12, true);
@@ -92,17 +80,7 @@ namespace Game.Tests
             Flag(pnParent, Realm.Punsylvania, 0, false);
 
             var screen = Inactive("Level Select", canvas);
-            preview = screen.AddComponent<LevelPreview>();
-            preview.previewImage = new GameObject("Preview Image").AddComponent<Image>();
-            preview.levelTitle = new GameObject("Title").AddComponent<Text>();
-            preview.previewScreen = Inactive("Preview Screen", canvas);
-            preview.selectButton = new GameObject("Select").AddComponent<Button>().gameObject;
-            preview.selectButton.transform.SetParent(preview.previewScreen.transform);
-            var unlocker = screen.AddComponent<LevelUnlocker>();
-            unlocker.nooblandLevelsParent = nbParent;
-            unlocker.trollmeriaLevelsParent = trParent;
-            unlocker.punsylvaniaLevelsParent = pnParent;
-            screen.AddComponent<LevelDisabler>();
+            preview = LevelSelectScreenParts(screen, canvas, nbParent, trParent, pnParent);
             select = screen.AddComponent<LevelSelect>();
             select.masterPanelTr = master;
             select.arrowHighlight = arrow;
@@ -120,27 +98,15 @@ namespace Game.Tests
             Frames(2);
         }
 
-        /// <summary>A flag button: its image, highlight and disabled images, an animator, and the arrow anchor as fifth child.</summary>
         private static LevelButton Flag(Transform parent, Realm realm, int index, bool isBranch)
         {
-            var go = new GameObject(realm + " " + index);
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            go.AddComponent<Image>();
-            go.AddComponent<Animator>();
-            for (int i = 0; i < 5; i++) new GameObject("Part " + i).transform.SetParent(go.transform, false);
-            var flag = go.AddComponent<LevelButton>();
-            flag.highlightImage = go.transform.GetChild(0).gameObject.AddComponent<Image>();
-            flag.disabledImage = go.transform.GetChild(1).gameObject.AddComponent<Image>();
-            flag.realm = realm;
-            flag.levelIndex = index;
-            flag.levelId = (LevelId)index;
+            var flag = InactiveLevelFlag(parent, realm, index);
             flag.isBranchLevel = isBranch;
-            go.SetActive(true);
+            flag.gameObject.SetActive(true);
             return flag;
         }
 
-        private static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+        private static new GameObject Selected => EventSystem.current.currentSelectedGameObject;
         private static bool Trigger(LevelButton flag, string name) => flag.GetComponent<Animator>().GetBool(name);
 
         [Fact]

@@ -15,22 +15,6 @@ namespace Game.Tests
         private Gate gate;
         private readonly System.Collections.Generic.List<PlayerBase> players = new System.Collections.Generic.List<PlayerBase>();
 
-        private static T Add<T>(string name, GameObject parent = null) where T : Component
-        {
-            return Inactive(name, parent).AddComponent<T>();
-        }
-
-        private static void On(params Component[] components)
-        {
-            foreach (var c in components) c.gameObject.SetActive(true);
-        }
-
-        private static T On<T>(T component) where T : Component
-        {
-            component.gameObject.SetActive(true);
-            return component;
-        }
-
         private static GameObject Panel(string name, params string[] buttons)
         {
             var panel = Inactive(name);
@@ -45,28 +29,17 @@ namespace Game.Tests
         {
             SceneManager.LoadScene(scene);
             Frames();
-            game = Add<GameManager>("Game Manager");
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            game = InactiveGameManager();
             game.gameObject.AddComponent<AchievementController>();
             var data = Add<DataManager>("Data Manager");
             On(game, data);
             game.SelectedGameMode = mode;
             data.LoadLevelsData();
-            var events = Add<EventSystem>("EventSystem");
-            events.gameObject.AddComponent<UniversalInputModule>();
-            On(events);
+            InactiveEventSystem().SetActive(true);
             On(Add<StatisticsSceneDetails>("Details")).HasSpecialBullet = true;
             for (int i = 0; i < 2; i++)
             {
-                game.selectedCharacters.Add(new PlayerCharacter(i, "lblTrainer", CharacterId.Trainer, Color.white, null, null, null, null, 0, "P" + i, null));
-                var body = Inactive("Player " + i);
-                body.AddComponent<BoxCollider2D>();
-                var player = body.AddComponent<PlayerBase>();
-                body.AddComponent<PlayerStatistics>();
-                player.PlayerMove.runEffect = Add<ParticleSystem>("Run", body);
-                player.PlayerMove.characterSettings = ScriptableObject.CreateInstance<CharacterSettings>();
-                player.PlayerController.groundCheck = body.transform;
-                player.PlayerController.playerIndication = Inactive("Indication", body).transform;
+                var player = InactiveTrainerPlayer(game, i);
                 Communication(player.PlayerCommunication);
                 On(player);
                 players.Add(player);
@@ -75,12 +48,7 @@ namespace Game.Tests
 
             ui = Add<UIManager>("UI");
             ui.timerText = Add<Text>("Timer", ui.gameObject);
-            var bar = ui._healthBar = Add<HealthBar>("Health", ui.gameObject);
-            bar.healthbar = Add<Image>("Bar", bar.gameObject);
-            bar.healthBarText = Add<Image>("Text", bar.gameObject);
-            bar.healthBarBg = Add<Image>("Bg", bar.gameObject);
-            bar.healthBarLeak = Add<ParticleSystem>("Leak", bar.gameObject);
-            foreach (Transform child in bar.transform) child.gameObject.SetActive(true);
+            HealthBarOf(ui);
             foreach (Transform child in ui.transform) child.gameObject.SetActive(true);
             ui.gameOverPanel = Panel("Game Over", "Restart", "Exit");
             ui.gameOverRestartButton = ui.gameOverPanel.transform.GetChild(0).GetComponent<CustomButton>();

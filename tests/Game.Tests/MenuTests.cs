@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,11 +12,8 @@ namespace Game.Tests
         /// <summary>The main menu scene's objects that menu navigation touches.</summary>
         private void BuildMenus()
         {
-            var game = Inactive("Game Manager");
-            game.AddComponent<GameManager>().characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var game = InactiveGameManager().gameObject;
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             var title = new GameObject("Title Text").AddComponent<Text>();
             title.transform.SetParent(Inactive("Title Background", Inactive("Title", canvas)).transform);
@@ -64,8 +60,6 @@ namespace Game.Tests
             go.transform.localPosition = new Vector3(0, -60 * row, 0);
             return go.AddComponent<Button>();
         }
-
-        private static string Selected => EventSystem.current.currentSelectedGameObject?.name;
 
         [Fact]
         public void KeysMoveBetweenMenusKeepingOneActive()

@@ -15,39 +15,18 @@ namespace Game.Tests
         private LevelStatistics stats;
         private Transform leftGate, rightGate;
 
-        private static T Add<T>(string name, GameObject parent = null) where T : Component
-        {
-            return Inactive(name, parent).AddComponent<T>();
-        }
-
-        private static void On(params Component[] components)
-        {
-            foreach (var c in components) c.gameObject.SetActive(true);
-        }
-
         /// <summary>The objects of a one-player level scene that enemies touch: game and UI managers,
         /// the level and enemy managers, statistics and the two gates at x = ±10.</summary>
         private void BuildLevel(string scene, int enemyCount)
         {
             SceneManager.LoadScene(scene);
             Frames();
-            game = Add<GameManager>("Game Manager");
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            game = InactiveGameManager();
             On(game);
-            game.selectedCharacters.Add(new PlayerCharacter(0, "lblTrainer", CharacterId.Trainer, Color.white, null, null, null, null, 0, "P1", null));
+            game.selectedCharacters.Add(Trainer(0, "P1"));
             On(Add<EventSystem>("EventSystem"));
 
-            ui = Add<UIManager>("UI");
-            ui.timerText = Add<Text>("Timer", ui.gameObject);
-            ui.enemiesLeftText = Add<Text>("Left", ui.gameObject);
-            ui.totalEnemiesText = Add<Text>("Total", ui.gameObject);
-            var bar = ui._healthBar = Add<HealthBar>("Health", ui.gameObject);
-            bar.healthbar = Add<Image>("Bar", bar.gameObject);
-            bar.healthBarText = Add<Image>("Text", bar.gameObject);
-            bar.healthBarBg = Add<Image>("Bg", bar.gameObject);
-            bar.healthBarLeak = Add<ParticleSystem>("Leak", bar.gameObject);
-            foreach (Transform child in bar.transform) child.gameObject.SetActive(true);
-            foreach (Transform child in ui.transform) child.gameObject.SetActive(true);
+            ui = InactiveLevelUI();
             On(ui);
 
             level = Add<LevelManager>("Level Manager");
@@ -370,43 +349,10 @@ namespace Game.Tests
         /// <summary>The speech balloon, hidden, and the one keyboard player whose jump (Z) answers it.</summary>
         private void PopupAndPlayer()
         {
-            popup = Add<TutorialPopup>("Tutorial Popup");
-            popup.gameObject.AddComponent<RectTransform>();
-            popup.panel = Inactive("Panel", popup.gameObject);
-            popup.tutorialText = Add<Text>("Text", popup.panel);
-            popup.balloon = Add<RectTransform>("Balloon", popup.panel);
-            popup.tutorialText.gameObject.SetActive(true);
-            popup.balloon.gameObject.SetActive(true);
-            On(popup);
-            var go = Inactive("Player");
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<BoxCollider2D>();
-            go.AddComponent<PlayerStatistics>();
-            player = go.AddComponent<PlayerBase>();
-            player.PlayerInput.playerNumber = PlayerNumber.Keyboard;
-            player.PlayerMove.runEffect = Inactive("Run", go).AddComponent<ParticleSystem>();
-            player.PlayerMove.enabled = player.PlayerController.enabled = false;
+            popup = SpeechBalloon();
+            player = InactiveKeyboardPlayer("Player");
             On(player);
             game.players.Add(player);
-        }
-
-        private static GhostMessages Messages(params string[] keys)
-        {
-            var messages = new GhostMessages();
-            messages.messageList.AddRange(keys);
-            return messages;
-        }
-
-        private static GhostExpressions Ghost()
-        {
-            var ghost = Add<GhostExpressions>("Ghost");
-            ghost.ghostAnim = Add<Animator>("Ghost Body", ghost.gameObject);
-            ghost.questionMark = Inactive("?", ghost.gameObject);
-            ghost.exclamationMark = Inactive("!", ghost.gameObject);
-            ghost.aura = ghost.gameObject.AddComponent<ParticleSystem>();
-            ghost.spr = ghost.gameObject.AddComponent<SpriteRenderer>();
-            ghost.ghostAnim.gameObject.SetActive(true);
-            return ghost;
         }
 
         private TurkeyEndCinematics EndCinematics()

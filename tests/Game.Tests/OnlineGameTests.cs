@@ -21,8 +21,6 @@ namespace Game.Tests
         private PhotonView menusView;
         private PhotonPlayer bob;
 
-        private static T Add<T>(string name, GameObject parent = null) where T : Component => Inactive(name, parent).AddComponent<T>();
-
         private static T Scene<T>(string name, int viewId) where T : Component
         {
             var go = Inactive(name);
@@ -33,10 +31,7 @@ namespace Game.Tests
         /// <summary>Alice and Bob in one room, Bob's in it first unless Alice hosts; the level scene is loaded.</summary>
         private void Play(bool aliceHosts)
         {
-            var gm = Inactive("Game Manager");
-            game = gm.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            gm.SetActive(true);
+            game = On(InactiveGameManager());
             var mine = game.characterDatabase.Characters[3];
             game.SelectedPlayerCharacterOnline = new PlayerCharacter(mine.Id, mine.CharacterName, mine.CharacterId, mine.Color, null, null, null, null, 0, "ALI", null);
             game.SetLevel(Level, "Noobland Castle 2", 0, 1);
@@ -95,8 +90,7 @@ namespace Game.Tests
         /// screen and the UI manager's end panels and popups.</summary>
         private void BuildLevel()
         {
-            var events = Add<EventSystem>("EventSystem");
-            events.gameObject.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var spawns = Add<CharacterSpawnPoint>("Spawn Points");
             for (int i = 0; i < 2; i++) Inactive("Spawn " + i, spawns.gameObject).transform.position = new Vector3(-6 + 4 * i, 0.6f, 0);
             var stats = Add<LevelStatistics>("Statistics");
@@ -131,7 +125,7 @@ namespace Game.Tests
             level = Scene<LevelManager>("Level Manager", 1);
             level.p1Health = 100; level.p2Health = 150;
             level.gameObject.AddComponent<SpawnManager>();
-            foreach (var c in new Component[] { events, spawns, stats, ui, popups, menus, level }) c.gameObject.SetActive(true);
+            foreach (var c in new Component[] { events.transform, spawns, stats, ui, popups, menus, level }) c.gameObject.SetActive(true);
             foreach (var t in new Component[] { ui.timerText, pause.restartButton, pause.levelSelectButton, popups.okButton }) t.gameObject.SetActive(true);
             foreach (Transform t in spawns.transform) t.gameObject.SetActive(true);
         }

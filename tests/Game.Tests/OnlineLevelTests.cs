@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -18,13 +17,7 @@ namespace Game.Tests
 
         private void BuildManagers()
         {
-            var go = Inactive("Game Manager");
-            game = go.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            var dataGo = Inactive("Data Manager");
-            data = dataGo.AddComponent<DataManager>();
-            go.SetActive(true);
-            dataGo.SetActive(true);
+            game = GameAndDataManagers(out data);
             Frames();
             data.LoadLevelsData();
         }
@@ -66,32 +59,17 @@ namespace Game.Tests
         private void BuildLevelSelect()
         {
             Prefs.Instance.KeyboardAsFirstPlayer = true;
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
-            var master = new GameObject("Master Panel").AddComponent<RectTransform>();
-            master.SetParent(canvas.transform, false);
+            var parents = RealmFlagParents(canvas, out var master);
             var arrow = new GameObject("Arrow");
             arrow.AddComponent<RectTransform>();
-            var parents = new[] { new GameObject("Noobland").transform, new GameObject("Trollmeria").transform, new GameObject("Punsylvania").transform };
-            foreach (var t in parents) t.SetParent(master, false);
             for (int i = 0; i < 4; i++) noobland.Add(Flag(parents[0], Realm.Noobland, i));
             Flag(parents[1], Realm.Trollmeria, 0);
             Flag(parents[2], Realm.Punsylvania, 0);
 
             var screen = Inactive("Level Select", canvas);
-            preview = screen.AddComponent<LevelPreview>();
-            preview.previewImage = new GameObject("Preview Image").AddComponent<Image>();
-            preview.levelTitle = new GameObject("Title").AddComponent<Text>();
-            preview.previewScreen = Inactive("Preview Screen", canvas);
-            preview.selectButton = new GameObject("Select").AddComponent<Button>().gameObject;
-            preview.selectButton.transform.SetParent(preview.previewScreen.transform);
-            var unlocker = screen.AddComponent<LevelUnlocker>();
-            unlocker.nooblandLevelsParent = parents[0];
-            unlocker.trollmeriaLevelsParent = parents[1];
-            unlocker.punsylvaniaLevelsParent = parents[2];
-            screen.AddComponent<LevelDisabler>();
+            preview = LevelSelectScreenParts(screen, canvas, parents[0], parents[1], parents[2]);
             select = View<LevelSelect>(screen);
             select.masterPanelTr = master;
             select.arrowHighlight = arrow;
@@ -107,17 +85,9 @@ namespace Game.Tests
 
         private static LevelButton Flag(Transform parent, Realm realm, int index)
         {
-            var go = Inactive(realm + " " + index, parent.gameObject);
-            go.AddComponent<Image>();
-            go.AddComponent<Animator>();
-            for (int i = 0; i < 5; i++) new GameObject("Part " + i).transform.SetParent(go.transform, false);
-            var flag = View<LevelButton>(go);
-            flag.highlightImage = go.transform.GetChild(0).gameObject.AddComponent<Image>();
-            flag.disabledImage = go.transform.GetChild(1).gameObject.AddComponent<Image>();
-            flag.realm = realm;
-            flag.levelIndex = index;
-            flag.levelId = (LevelId)index;
-            go.SetActive(true);
+            var flag = InactiveLevelFlag(parent, realm, index);
+            flag.gameObject.AddComponent<PhotonView>().viewID = viewIds++;
+            flag.gameObject.SetActive(true);
             return flag;
         }
 
@@ -166,9 +136,7 @@ namespace Game.Tests
 
         private void BuildCharacterSelect()
         {
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             var screen = Inactive("Character Select", canvas);
             characters = View<CharacterSelect>(screen);

@@ -3,7 +3,6 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -60,12 +59,9 @@ namespace Game.Tests
         private void BuildScene()
         {
             Assert.True(SteamManager.Initialized);
-            var game = Inactive("Game Manager");
-            game.AddComponent<GameManager>().characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            var game = InactiveGameManager().gameObject;
             game.AddComponent<DataManager>();
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             var titleBlock = Inactive("Title Background", Inactive("Title", canvas));
             var title = Child<Text>(titleBlock, "Title Text");

@@ -1,6 +1,5 @@
 using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -14,18 +13,10 @@ namespace Game.Tests
 
         private void BuildManagers()
         {
-            var go = Inactive("Game Manager");
-            game = go.AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            var dataGo = Inactive("Data Manager");
-            data = dataGo.AddComponent<DataManager>();
-            go.SetActive(true);
-            dataGo.SetActive(true);
+            game = GameAndDataManagers(out data);
         }
 
         private static LevelData[] Saved(Realm realm, GameMode mode = GameMode.Normal) => new FileManager().LoadData(realm, mode);
-
-        private static string Selected => EventSystem.current.currentSelectedGameObject?.name;
 
         // Job 5: game mode -> level select.
 
@@ -37,9 +28,7 @@ namespace Game.Tests
         private void BuildGameMode()
         {
             BuildManagers();
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             loader = canvas.AddComponent<SceneLoader>();
             loader.Panel = Inactive("Loading Panel", canvas);

@@ -17,10 +17,8 @@ public class PunsylvaniaTests : World
     private LevelStatistics stats;
     private Transform gate;
 
-    private static T Add<T>(string name, GameObject parent = null) where T : Component => Inactive(name, parent).AddComponent<T>();
     private static Vector3 V(float x) => new Vector3(x, 0f, 0f);
     private static T New<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-    private static void On(params Component[] cs) { foreach (var c in cs) c.gameObject.SetActive(true); }
 
     private static T Child<T>(GameObject parent, string name, float x = 0f, float y = 0f) where T : Component
     {
@@ -53,11 +51,10 @@ public class PunsylvaniaTests : World
     {
         SceneManager.LoadScene(scene);
         Frames();
-        var game = Add<GameManager>("Game Manager");
-        game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+        var game = InactiveGameManager();
         game.gameObject.AddComponent<AchievementController>();
         On(game, Add<EventSystem>("EventSystem"));
-        game.selectedCharacters.Add(new PlayerCharacter(0, "lblTrainer", CharacterId.Trainer, Color.white, null, null, null, null, 0, "P1", null));
+        game.selectedCharacters.Add(Trainer(0, "P1"));
         ui = Add<UIManager>("UI");
         ui.timerText = New<Text>("Timer");
         ui.enemiesLeftText = New<Text>("Left");
@@ -537,7 +534,7 @@ public class PunsylvaniaTests : World
         return popup;
     }
 
-    private static GhostExpressions Ghost()
+    private static new GhostExpressions Ghost()
     {
         var ghost = Add<GhostExpressions>("Ghost");
         ghost.ghostAnim = Child<Animator>(ghost.gameObject, "Anim");
@@ -548,7 +545,7 @@ public class PunsylvaniaTests : World
         return ghost;
     }
 
-    private static GhostMessages[] Messages(params string[] lines) =>
+    private static new GhostMessages[] Messages(params string[] lines) =>
         lines.Select(l => new GhostMessages { messageList = l.Split(' ').ToList() }).ToArray();
 
     private static InteractableObject[] Interactables(int count, int at, InteractableObject one) =>

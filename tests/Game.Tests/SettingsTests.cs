@@ -16,13 +16,10 @@ namespace Game.Tests
         /// menu canvas, whose first menu is a Settings panel (back leads to the main menu) that fill() furnishes.</summary>
         private void BuildMenus(Action fill)
         {
-            var game = Inactive("Game Manager");
-            game.AddComponent<GameManager>().characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            var game = InactiveGameManager().gameObject;
             var audio = Inactive("Audio Manager");
             audio.AddComponent<AudioManager>();
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Canvas");
             var title = Inactive("Title Text", Inactive("Title Background", Inactive("Title", canvas)));
             var main = Inactive("Main Menu", canvas).AddComponent<UIObject>();
@@ -52,8 +49,6 @@ namespace Game.Tests
             go.transform.localPosition = new Vector3(0, -60 * row, 0);
             return go;
         }
-
-        private static string Selected => EventSystem.current.currentSelectedGameObject?.name;
 
         private static void Hold(KeyCode key, int frames)
         {
@@ -241,9 +236,7 @@ namespace Game.Tests
         public void PauseVolumeMovesAndGivesNavigationBackWhilePaused()
         {
             Prefs.Instance.KeyboardAsFirstPlayer = true;
-            var events = Inactive("EventSystem");
-            events.AddComponent<EventSystem>();
-            events.AddComponent<UniversalInputModule>();
+            var events = InactiveEventSystem();
             var canvas = Inactive("Pause Canvas");
             var levelMenus = canvas.AddComponent<LevelMenuManager>();
             levelMenus.pauseScreenGo = Inactive("Pause Screen", canvas);

@@ -40,8 +40,7 @@ namespace Game.Tests
         /// <summary>A one-player level: game, UI, level and enemy managers, statistics, a gate at x = 8 and the balloon's ice.</summary>
         private void BuildLevel()
         {
-            var game = Inactive("Game Manager").AddComponent<GameManager>();
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            var game = InactiveGameManager();
             game.gameObject.SetActive(true);
             game.selectedCharacters.Add(new PlayerCharacter(0, "P1", default, Color.white, null, null, null, null, 0, "P1", null));
 

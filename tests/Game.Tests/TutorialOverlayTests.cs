@@ -7,11 +7,6 @@ namespace Game.Tests
 {
     public class TutorialOverlayTests : World
     {
-        private static T Add<T>(string name, GameObject parent = null) where T : Component
-        {
-            return Inactive(name, parent).AddComponent<T>();
-        }
-
         /// <summary>The four ready indicators of an overlay, their images showing the ready sprite.</summary>
         private static SpriteChange[] Indicators(GameObject overlay)
         {
@@ -28,8 +23,7 @@ namespace Game.Tests
         [Fact]
         public void TutorialOverlaysPauseThePlayUntilEveryPlayerConfirms()
         {
-            var game = Add<GameManager>("Game Manager");
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
+            var game = InactiveGameManager();
             game.gameObject.SetActive(true);
             var level = Add<LevelManager>("Level Manager");
             level.gameObject.SetActive(true);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -14,16 +13,6 @@ namespace Game.Tests
         private EnemyManager enemies;
         private TutorialPopup popup;
 
-        private static T Add<T>(string name, GameObject parent = null) where T : Component
-        {
-            return Inactive(name, parent).AddComponent<T>();
-        }
-
-        private static void On(params Component[] components)
-        {
-            foreach (var c in components) c.gameObject.SetActive(true);
-        }
-
         /// <summary>A two-player level scene (the game's fewest) as far as its talks touch it: game, data
         /// and UI managers with the level-complete screen and popups, the level menu, level and enemy
         /// managers, the speech balloon and two keyboard players whose jump (Z) answers it.</summary>
@@ -31,27 +20,12 @@ namespace Game.Tests
         {
             SceneManager.LoadScene(scene);
             Frames();
-            game = Add<GameManager>("Game Manager");
-            game.characterDatabase = Resources.Load<CharacterDatabase>("CharacterDatabase");
-            data = Add<DataManager>("Data Manager");
-            On(game, data);
+            game = GameAndDataManagers(out data);
             game.SelectedRealm = Realm.Noobland;
             game.SelectedLevelIndex = levelIndex;
-            var events = Add<EventSystem>("EventSystem");
-            events.gameObject.AddComponent<UniversalInputModule>();
-            On(events);
+            InactiveEventSystem().SetActive(true);
 
-            ui = Add<UIManager>("UI");
-            ui.timerText = Add<Text>("Timer", ui.gameObject);
-            ui.enemiesLeftText = Add<Text>("Left", ui.gameObject);
-            ui.totalEnemiesText = Add<Text>("Total", ui.gameObject);
-            var bar = ui._healthBar = Add<HealthBar>("Health", ui.gameObject);
-            bar.healthbar = Add<Image>("Bar", bar.gameObject);
-            bar.healthBarText = Add<Image>("Text", bar.gameObject);
-            bar.healthBarBg = Add<Image>("Bg", bar.gameObject);
-            bar.healthBarLeak = Add<ParticleSystem>("Leak", bar.gameObject);
-            foreach (Transform child in bar.transform) child.gameObject.SetActive(true);
-            foreach (Transform child in ui.transform) child.gameObject.SetActive(true);
+            ui = InactiveLevelUI();
             ui.levelCompletePanel = Inactive("Level Complete", ui.gameObject);
             ui.levelCompletePanel.AddComponent<CanvasGroup>();
             ui.levelCompleteNextButton = Add<CustomButton>("Next", ui.levelCompletePanel);
@@ -81,26 +55,13 @@ namespace Game.Tests
             enemies.EnemiesCount = enemyCount;
             On(level);
 
-            popup = Add<TutorialPopup>("Tutorial Popup");
-            popup.gameObject.AddComponent<RectTransform>();
-            popup.panel = Inactive("Panel", popup.gameObject);
-            popup.tutorialText = Add<Text>("Text", popup.panel);
-            popup.balloon = Add<RectTransform>("Balloon", popup.panel);
-            popup.tutorialText.gameObject.SetActive(true);
-            popup.balloon.gameObject.SetActive(true);
-            On(popup);
+            popup = SpeechBalloon();
             On(Add<StatisticsSceneDetails>("Details"));
             for (int i = 0; i < 2; i++)
             {
-                game.selectedCharacters.Add(new PlayerCharacter(i, "lblTrainer", CharacterId.Trainer, Color.white, null, null, null, null, 0, "P" + i, null));
-                var go = Inactive("Player " + i);
-                go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-                go.AddComponent<BoxCollider2D>();
-                go.AddComponent<PlayerStatistics>();
-                var player = go.AddComponent<PlayerBase>();
-                player.PlayerInput.playerNumber = PlayerNumber.Keyboard;
-                player.PlayerMove.runEffect = Add<ParticleSystem>("Run", go);
-                player.PlayerMove.enabled = player.PlayerController.enabled = false;
+                game.selectedCharacters.Add(Trainer(i, "P" + i));
+                var player = InactiveKeyboardPlayer("Player " + i);
+                var go = player.gameObject;
                 var com = player.PlayerCommunication;
                 com.noneSpecialSprite = Inactive("None Special", go);
                 com.honeyFlaskSprite = Inactive("Honey Flask", go);
@@ -109,25 +70,6 @@ namespace Game.Tests
                 game.players.Add(player);
             }
             Frames();
-        }
-
-        private static GhostMessages Messages(params string[] keys)
-        {
-            var messages = new GhostMessages();
-            messages.messageList.AddRange(keys);
-            return messages;
-        }
-
-        private static GhostExpressions Ghost()
-        {
-            var ghost = Add<GhostExpressions>("Ghost");
-            ghost.ghostAnim = Add<Animator>("Ghost Body", ghost.gameObject);
-            ghost.questionMark = Inactive("?", ghost.gameObject);
-            ghost.exclamationMark = Inactive("!", ghost.gameObject);
-            ghost.aura = ghost.gameObject.AddComponent<ParticleSystem>();
-            ghost.spr = ghost.gameObject.AddComponent<SpriteRenderer>();
-            ghost.ghostAnim.gameObject.SetActive(true);
-            return ghost;
         }
 
         /// <summary>A player's confirm: the jump key, typed.</summary>

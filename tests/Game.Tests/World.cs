@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Each test starts from a reset world with a fresh data folder; the stand-ins are one global world.</summary>
-    public abstract class World : IDisposable
+    public abstract partial class World : IDisposable
     {
         protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
@@ -72,6 +72,23 @@ namespace Game.Tests
             if (parent != null) go.transform.SetParent(parent.transform, false);
             go.SetActive(false);
             return go;
+        }
+
+        /// <summary>A component on a new inactive object.</summary>
+        protected static T Add<T>(string name, GameObject parent = null) where T : Component
+        {
+            return Inactive(name, parent).AddComponent<T>();
+        }
+
+        protected static void On(params Component[] components)
+        {
+            foreach (var c in components) c.gameObject.SetActive(true);
+        }
+
+        protected static T On<T>(T component) where T : Component
+        {
+            component.gameObject.SetActive(true);
+            return component;
         }
     }
 }
