@@ -62,6 +62,7 @@ namespace UnityEngine
             Invokes.Clear();
             _fixedAccumulator = 0f;
             Time.Reset();
+            Random.Reset();
             Input.Reset();
             SceneManager.Reset();
             Resources.Reset();

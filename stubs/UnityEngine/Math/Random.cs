@@ -1,11 +1,13 @@
-// Stand-in for Unity's Random: one shared generator; Range(int, int) excludes max, Range(float, float) includes it.
+// Stand-in for Unity's Random: one shared generator, seeded anew on each world reset so runs repeat; Range(int, int) excludes max, Range(float, float) includes it.
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        static readonly System.Random s_Generator = new System.Random();
+        static System.Random s_Generator = new System.Random();
+
+        internal static void Reset() { s_Generator = new System.Random(0); }
 
         /// <summary>An int in [min, max); if max &lt; min, in (max, min]; min when they are equal.</summary>
         public static int Range(int min, int max)
