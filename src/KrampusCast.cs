@@ -78,19 +78,7 @@ public class KrampusCast : MonoBehaviour
 
     private int GetRandomSpellIndex()
     {
-        int roll = RandomGenerator.Range(0, spells.Sum(s => s.probability));
-
-        for (int i = 0; i < spells.Count; i++)
-        {
-            roll -= spells[i].probability;
-
-            if (roll < 0)
-            {
-                return i;
-            }
-        }
-
-        return spells.Count - 1;
+        return RandomGenerator.WeightedIndex(spells, spell => spell.probability);
     }
 
     [PunRPC]

@@ -3,7 +3,7 @@
  * but not including max. GetRandomItem and GetRandomWave(KrampusWave[]) draw by weight: an entry's
  * chance is its probability over the sum of all probabilities. A boss wave carries no weight, so
  * GetRandomWave(BossWave[]) draws each wave with the same chance. GetRandomObject picks an element
- * of a list and ListRange an index into it.
+ * of a list and ListRange an index into it; WeightedIndex is the weighted draw, also used for Krampus's spells.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,34 +17,12 @@ public static class RandomGenerator
 
     public static ItemToSpawn GetRandomItem(List<ItemToSpawn> items)
     {
-        int total = 0;
-        foreach (var item in items)
-            total += item.Probability;
-
-        int roll = Range(0, total);
-        foreach (var item in items)
-        {
-            if (roll < item.Probability)
-                return item;
-            roll -= item.Probability;
-        }
-        return items[items.Count - 1];
+        return items[WeightedIndex(items, item => item.Probability)];
     }
 
     public static KrampusWave GetRandomWave(KrampusWave[] waves)
     {
-        int total = 0;
-        foreach (var wave in waves)
-            total += wave.probability;
-
-        int roll = Range(0, total);
-        foreach (var wave in waves)
-        {
-            if (roll < wave.probability)
-                return wave;
-            roll -= wave.probability;
-        }
-        return waves[waves.Length - 1];
+        return waves[WeightedIndex(waves, wave => wave.probability)];
     }
 
     public static BossWave GetRandomWave(BossWave[] waves)
@@ -60,5 +38,24 @@ public static class RandomGenerator
     public static int ListRange<T>(List<T> list)
     {
         return Range(0, list.Count);
+    }
+
+    /// <summary>
+    /// Draws an index with a chance of its entry's weight over the sum of all weights.
+    /// </summary>
+    public static int WeightedIndex<T>(IList<T> entries, System.Func<T, int> weight)
+    {
+        int total = 0;
+        foreach (var entry in entries)
+            total += weight(entry);
+
+        int roll = Range(0, total);
+        for (int i = 0; i < entries.Count; i++)
+        {
+            roll -= weight(entries[i]);
+            if (roll < 0)
+                return i;
+        }
+        return entries.Count - 1;
     }
 }

@@ -191,11 +191,6 @@ public static class PhotonNetwork
         return Connect(region, "ConnectToRegion");
     }
 
-    public static bool ConnectToBestCloudServer(string gameVersion)
-    {
-        return Connect(PhotonServer.SettingsRegion, "ConnectToBestCloudServer");
-    }
-
     private static bool Connect(CloudRegionCode target, string call)
     {
         if (phase != Phase.Disconnected)
@@ -326,65 +321,6 @@ public static class PhotonNetwork
             Room target = PhotonServer.FindRoom(region, roomName);
             if (!CanJoin(target, "OnPhotonJoinRoomFailed"))
                 return;
-            EnterRoom(target);
-            PhotonMessages.Broadcast("OnJoinedRoom");
-        });
-        return true;
-    }
-
-    public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-    {
-        if (isOfflineMode)
-            return EnterOfflineRoom(roomName, roomOptions, true);
-        if (!ReadyOnMaster("JoinOrCreateRoom"))
-            return false;
-        if (string.IsNullOrEmpty(roomName))
-        {
-            Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?");
-            return false;
-        }
-
-        phase = Phase.Joining;
-        Enqueue(() =>
-        {
-            if (phase != Phase.Joining)
-                return;
-            Room target = PhotonServer.FindRoom(region, roomName);
-            if (target == null)
-            {
-                EnterRoom(PhotonServer.AddRoom(roomName, roomOptions, region, typedLobby));
-                PhotonMessages.Broadcast("OnCreatedRoom");
-                PhotonMessages.Broadcast("OnJoinedRoom");
-                return;
-            }
-            if (!CanJoin(target, "OnPhotonJoinRoomFailed"))
-                return;
-            EnterRoom(target);
-            PhotonMessages.Broadcast("OnJoinedRoom");
-        });
-        return true;
-    }
-
-    /// <summary>Joins an open, visible room of the default lobby that has a free place; else OnPhotonRandomJoinFailed.</summary>
-    public static bool JoinRandomRoom()
-    {
-        if (isOfflineMode)
-            return EnterOfflineRoom(null, null, false);
-        if (!ReadyOnMaster("JoinRandomRoom"))
-            return false;
-
-        phase = Phase.Joining;
-        Enqueue(() =>
-        {
-            if (phase != Phase.Joining)
-                return;
-            Room target = PhotonServer.FindRandomRoom(region);
-            if (target == null)
-            {
-                phase = Phase.OnMaster;
-                PhotonMessages.Broadcast("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
-                return;
-            }
             EnterRoom(target);
             PhotonMessages.Broadcast("OnJoinedRoom");
         });

@@ -5,7 +5,7 @@ using ExitGames.Client.Photon;
 
 public static class PhotonServer
 {
-    /// <summary>The region ConnectUsingSettings and ConnectToBestCloudServer connect to.</summary>
+    /// <summary>The region ConnectUsingSettings connects to.</summary>
     internal const CloudRegionCode SettingsRegion = CloudRegionCode.eu;
 
     private static readonly List<Room> rooms = new List<Room>();
@@ -151,11 +151,6 @@ public static class PhotonServer
     internal static Room FindRoom(CloudRegionCode region, string roomName)
     {
         return rooms.Find(r => r.region == region && r.Name == roomName);
-    }
-
-    internal static Room FindRandomRoom(CloudRegionCode region)
-    {
-        return rooms.Find(r => r.region == region && InLobby(r, TypedLobby.Default) && r.IsOpen && r.IsVisible && !r.IsFull);
     }
 
     internal static void RemoveIfEmpty(Room room)

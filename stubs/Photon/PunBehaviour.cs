@@ -26,7 +26,6 @@ namespace Photon
         public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
 
         /// <param name="codeAndMsg">object[] { short error code, string message }</param>
-        public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
 
         public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
 
