@@ -10,17 +10,12 @@ public class FileManager
 {
     private const string DefaultProgressionPath = "Progression/";
 
-    private char Separator
+    /// <summary>
+    /// The characters file's folder.
+    /// </summary>
+    private string SavePath
     {
-        get { return Path.AltDirectorySeparatorChar; }
-    }
-
-    public string SavePath
-    {
-        get
-        {
-            return Directory.GetParent(Application.dataPath).FullName + Separator + "Save Data" + Separator;
-        }
+        get { return new CharacterManager().CharactersPath; }
     }
 
     private string GetFilePath(Realm realm, GameMode gameMode)
