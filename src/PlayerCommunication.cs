@@ -240,6 +240,11 @@ public class PlayerCommunication : MonoBehaviour
         {
             PlayerBase.PhotonView.RPC("OnBalloonActivated", PhotonTargets.All, (int)itemId, IsCraftPanelOpen, IsNeedPanelOpen);
         }
+        // The warnings stand at the screen's sides: past one, the balloon is off-screen
+        if (transform.position.x < leftWarning.transform.position.x)
+            leftWarning.ActivateWarning();
+        else if (transform.position.x > rightWarning.transform.position.x)
+            rightWarning.ActivateWarning();
     }
     
     [PunRPC]

@@ -13,6 +13,7 @@ namespace Game.Tests
         private LevelManager level;
         private PauseScreen pause;
         private Gate gate;
+        private readonly SpriteRenderer[] sideWarnings = new SpriteRenderer[2];
         private readonly System.Collections.Generic.List<PlayerBase> players = new System.Collections.Generic.List<PlayerBase>();
 
         private static GameObject Panel(string name, params string[] buttons)
@@ -37,6 +38,14 @@ namespace Game.Tests
             data.LoadLevelsData();
             InactiveEventSystem().SetActive(true);
             On(Add<StatisticsSceneDetails>("Details")).HasSpecialBullet = true;
+            for (int side = 0; side < 2; side++) // left, right
+            {
+                var warning = Inactive("Side Warning " + side);
+                sideWarnings[side] = warning.AddComponent<SpriteRenderer>();
+                warning.AddComponent<SideWarning>().isRightSide = side == 1;
+                warning.transform.position = new Vector3(side == 1 ? 10f : -10f, 0f, 0f);
+                warning.SetActive(true);
+            }
             for (int i = 0; i < 2; i++)
             {
                 var player = InactiveTrainerPlayer(game, i);
@@ -287,6 +296,16 @@ namespace Game.Tests
 
             Seconds(3.1f);
             Assert.False(balloon.gameObject.activeSelf);
+
+            // a request from past the screen's left side blinks the left warning alone
+            var left = sideWarnings[0];
+            var right = sideWarnings[1];
+            Assert.Equal(0f, left.color.a);
+            com.transform.position = new Vector3(-12f, 0f, 0f);
+            com.ActivateBalloon(ItemID.CannonBall);
+            Seconds(0.25f);
+            Assert.True(left.color.a > 0f);
+            Assert.Equal(0f, right.color.a);
         }
 
         private static ScrollRect Scroll(string name, GameObject parent)
