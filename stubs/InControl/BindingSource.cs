@@ -1,4 +1,5 @@
 // Stand-in for InControl's BindingSource, KeyBindingSource, Key and BindingListenOptions: what a PlayerAction is bound to.
+using System;
 using UnityEngine;
 
 namespace InControl
@@ -22,6 +23,16 @@ namespace InControl
         public Key Control { get; }
 
         public override string Name { get { return Control.ToString(); } }
+
+        public override bool Equals(object other)
+        {
+            return other is KeyBindingSource key && key.Control == Control;
+        }
+
+        public override int GetHashCode()
+        {
+            return Control.GetHashCode();
+        }
 
         public override float GetValue(InputDevice inputDevice)
         {
@@ -50,6 +61,8 @@ namespace InControl
                 case Key.X: return KeyCode.X;
                 case Key.Z: return KeyCode.Z;
                 case Key.Tab: return KeyCode.Tab;
+                case Key.Space: return KeyCode.Space;
+                case Key.Escape: return KeyCode.Escape;
                 case Key.LeftArrow: return KeyCode.LeftArrow;
                 case Key.RightArrow: return KeyCode.RightArrow;
                 case Key.UpArrow: return KeyCode.UpArrow;
@@ -59,7 +72,7 @@ namespace InControl
         }
     }
 
-    /// <summary>The keys CharacterActions binds.</summary>
+    /// <summary>The keys CharacterActions binds by default, and Space and Escape.</summary>
     public enum Key
     {
         A,
@@ -68,14 +81,20 @@ namespace InControl
         X,
         Z,
         Tab,
+        Space,
+        Escape,
         LeftArrow,
         RightArrow,
         UpArrow,
         DownArrow
     }
 
-    /// <summary>Named by src's BindingSourceListener; nothing listens for bindings here.</summary>
+    /// <summary>How PlayerAction.ListenForBinding takes the next key: OnBindingFound may refuse it (false); the
+    /// oldest bindings go so that at most MaxAllowedBindings (0: no limit) stay; OnBindingAdded hears of it.</summary>
     public class BindingListenOptions
     {
+        public uint MaxAllowedBindings;
+        public Func<PlayerAction, BindingSource, bool> OnBindingFound;
+        public Action<PlayerAction, BindingSource> OnBindingAdded;
     }
 }

@@ -1,8 +1,9 @@
-// Stand-in for InControl's PlayerActionSet and PlayerAction: named actions over key bindings, loaded from a saved string.
+// Stand-in for InControl's PlayerActionSet and PlayerAction: named actions over key bindings, saved to and loaded from a string, rebound by listening for a key.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
+using UnityEngine;
 
 namespace InControl
 {
@@ -46,11 +47,26 @@ namespace InControl
                 }
             }
         }
+
+        /// <summary>The bindings as the text Load reads back: a line "Name=Key,Key" per action.</summary>
+        public string Save()
+        {
+            return string.Join("\n", actions.ConvertAll(a => a.Name + "=" + string.Join(",", a.bindings.ConvertAll(b => b.Name))));
+        }
     }
 
     public class PlayerAction
     {
+        // The action that awaits a key: each frame, after Update, the first key pressed goes to it.
+        private static PlayerAction listening;
+
         internal readonly List<BindingSource> bindings = new List<BindingSource>();
+
+        static PlayerAction()
+        {
+            Engine.Updated += Listen;
+            Engine.WorldReset += () => listening = null;
+        }
 
         internal PlayerAction(string name)
         {
@@ -58,6 +74,47 @@ namespace InControl
         }
 
         public string Name { get; }
+
+        public BindingListenOptions ListenOptions { get; set; }
+
+        /// <summary>Awaits the next key pressed and binds it as ListenOptions say; one action listens at a time.</summary>
+        public void ListenForBinding()
+        {
+            listening = this;
+        }
+
+        public void StopListeningForBinding()
+        {
+            if (listening == this)
+                listening = null;
+        }
+
+        private static void Listen()
+        {
+            if (listening == null)
+                return;
+            foreach (Key key in Enum.GetValues(typeof(Key)))
+            {
+                var binding = new KeyBindingSource(key);
+                if (binding.GetState(null) && !binding.GetLastState())
+                {
+                    listening.Found(binding);
+                    return;
+                }
+            }
+        }
+
+        private void Found(BindingSource binding)
+        {
+            if (ListenOptions.OnBindingFound != null && !ListenOptions.OnBindingFound(this, binding))
+                return;
+            listening = null;
+            while (ListenOptions.MaxAllowedBindings > 0 && bindings.Count >= ListenOptions.MaxAllowedBindings)
+                bindings.RemoveAt(0);
+            bindings.Add(binding);
+            if (ListenOptions.OnBindingAdded != null)
+                ListenOptions.OnBindingAdded(this, binding);
+        }
 
         public void AddDefaultBinding(Key key)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using InControl;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -332,6 +333,38 @@ namespace Game.Tests
             Input.Press(KeyCode.RightArrow);
             Frames(6);
             Assert.Equal(5f, Player(0).Rigidbody.velocity.x);
+        }
+
+        /// <summary>Issue 19: a key button of the settings, confirmed, awaits a key; Escape cancels.</summary>
+        [Fact]
+        public void JumpReboundInTheSettingsJumpsAfterARestart()
+        {
+            var events = InactiveEventSystem();
+            events.GetComponent<UniversalInputModule>().playerNumber = Keyboard;
+            var keys = Add<KeybindingsManager>("Keyboard Bindings");
+            keys.keyWatchPanel = Inactive("Press A Key", keys.gameObject);
+            var jump = Add<Button>("Jump", keys.gameObject);
+            jump.gameObject.AddComponent<KeybindButton>().action = PlayerActionEnum.Jump;
+            On(jump, keys, events.transform);
+            EventSystem.current.SetSelectedGameObject(jump.gameObject);
+
+            Tap(KeyCode.Z);
+            Assert.True(keys.keyWatchPanel.activeSelf);
+            Assert.Same(jump.gameObject, keys.PreviousKeyButton);
+            Tap(KeyCode.Escape);
+            Assert.False(keys.keyWatchPanel.activeSelf);
+            Assert.Equal("", Prefs.Instance.KeyboardKeybindings);
+            Tap(KeyCode.Z);
+            Tap(KeyCode.Space);
+            Assert.False(keys.keyWatchPanel.activeSelf);
+
+            Engine.Reset();
+            Application.SetDataFolder(DataFolder);
+            Play(null, Keyboard);
+            Tap(KeyCode.Z);
+            Assert.Equal(0f, Player(0).Rigidbody.velocity.y);
+            Tap(KeyCode.Space);
+            Assert.Equal(8f, Player(0).Rigidbody.velocity.y);
         }
 
         // ---- 3. Carry ----
