@@ -404,6 +404,7 @@ public static class PhotonNetwork
         return false;
     }
 
+    /// <summary>The local player joins the server's room; the room's buffered RPCs arrive after the join, in order.</summary>
     private static void EnterRoom(Room target)
     {
         target.AddPlayer(localPlayer);
@@ -413,6 +414,11 @@ public static class PhotonNetwork
         lastUsedViewSubId = 0;
         lastUsedViewSubIdStatic = 0;
         PhotonServer.MarkRoomListDirty();
+        foreach (PhotonServer.BufferedRpc rpc in target.bufferedRpcs)
+        {
+            PhotonPlayer sender = target.FindPlayer(rpc.SenderId);
+            Enqueue(() => PhotonMessages.ExecuteRpc(Array.Find(Object.FindObjectsOfType<PhotonView>(), v => v.viewID == rpc.ViewId), rpc.MethodName, rpc.Parameters, sender, false));
+        }
     }
 
     private static bool EnterOfflineRoom(string roomName, RoomOptions roomOptions, bool created)

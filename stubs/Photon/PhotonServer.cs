@@ -131,6 +131,12 @@ public static class PhotonServer
         return room.bufferedRpcs.AsReadOnly();
     }
 
+    /// <summary>Stand-in only: the players of the room, in the order they joined.</summary>
+    public static IList<PhotonPlayer> GetPlayers(Room room)
+    {
+        return room.players.AsReadOnly();
+    }
+
     /// <summary>Stand-in only: no rooms, and a fresh disconnected client (also on Engine.WorldReset).</summary>
     public static void Reset()
     {

@@ -260,6 +260,25 @@ namespace Game.Tests
             Assert.Equal(1, PhotonNetwork.player.CustomProperties["SlotId"]);
         }
 
+        [Fact]
+        public void JoiningFromTheRoomListShowsTheHostsSlotAndLevel()
+        {
+            BuildMainMenu();
+            ConnectToLobby();
+            var bob = PhotonServer.GetPlayers(RemoteRoom("Castle", Realm.Noobland, GameMode.Normal))[0];
+            // Bob's client filled its lobby on creating the room, as RoomLobby.OnCreatedRoom does there.
+            PhotonServer.SendRpc(bob, lobby.GetComponent<PhotonView>(), "MasterClientFillInfo", PhotonTargets.AllBuffered);
+            PhotonServer.SendRpc(bob, lobby.slots[0].GetComponent<PhotonView>(), "OnPlayerJoined", PhotonTargets.AllBufferedViaServer, "Bob", bob.ID, 0, 0, 0, new byte[0], new byte[0], new byte[0]);
+            menu.NextMenu(menu.roomListScreen);
+            Frames(2);
+
+            roomList.Rooms[0].onClick.Invoke();
+            Frames(3);
+            Assert.Equal(bob.ID, lobby.slots[0].PlayerId);
+            Assert.Equal("Bob", lobby.slots[0].playerNameText.text);
+            Assert.Equal("Castle level", lobby.RoomName.text);
+        }
+
         private PhotonPlayer SecondPlayerJoins()
         {
             var bob = PhotonServer.AddRemotePlayer("Bob");
