@@ -68,6 +68,7 @@ namespace Game.Tests
             ui.levelCompleteRestartButton = ui.levelCompletePanel.transform.GetChild(1).GetComponent<CustomButton>();
             ui.levelCompleteExitButton = ui.levelCompletePanel.transform.GetChild(2).GetComponent<CustomButton>();
             ui.levelCompleteFirstButton = ui.levelCompleteNextButton.gameObject;
+            ui.levelCompleteNextButton.onClick.AddPersistentListener(ui.NextLevelSelect);
             for (int i = 0; i < 3; i++) ui.playerCheerSlots.Add(Add<Animator>("Cheer " + i, ui.levelCompletePanel));
             var popups = ui.popUpManger = Add<PopupManager>("Popups");
             popups.okPopup = Panel("Ok Popup", "OK");
@@ -199,6 +200,7 @@ namespace Game.Tests
         [Fact]
         public void LevelCompleteOnTheLastLevelGoesOnToTheEndCinematics()
         {
+            Prefs.Instance.KeyboardAsFirstPlayer = true;
             BuildLevel("PN_11_ST_L11");
             game.LevelComplete();
             Assert.True(ui.levelCompletePanel.activeSelf);
@@ -208,8 +210,7 @@ namespace Game.Tests
             Seconds(1.1f);
             Assert.Same(ui.levelCompleteNextButton.gameObject, EventSystem.current.currentSelectedGameObject);
 
-            ui.NextLevelSelect();
-            Frames();
+            Tap(KeyCode.Return);
             Assert.Equal("SCN_EndCinematics", SceneManager.GetActiveScene().name);
         }
 
