@@ -170,6 +170,38 @@ namespace Game.Tests
             Assert.True(manager.WindowedToggle.isOn);
         }
 
+        [Fact]
+        public void MovingAcrossTheTabsShowsOneTabsContentAtATime()
+        {
+            Prefs.Instance.KeyboardAsFirstPlayer = true;
+            var tabs = new TabToggle[3];
+            BuildMenus(() =>
+            {
+                var group = panel.AddComponent<ToggleGroup>();
+                Image Part() => new GameObject().AddComponent<Image>();
+                for (int i = 0; i < 3; i++)
+                {
+                    var tab = tabs[i] = Row("Tab " + i, 0).AddComponent<TabToggle>();
+                    tab.transform.localPosition = new Vector3(100 * i, 0, 0);
+                    tab.group = group;
+                    tab.myTab = Inactive("Content " + i, panel).AddComponent<RectTransform>();
+                    tab.ActiveObject = tab.myTab.gameObject;
+                    (tab.activeImage, tab.highlightImage, tab.pressedImage, tab.disabledImage) = (Part(), Part(), Part(), Part());
+                }
+                tabs[0].isOn = true;
+                tabs[0].myTab.gameObject.SetActive(true);
+            });
+            bool[] Shown() => Array.ConvertAll(tabs, t => t.myTab.gameObject.activeSelf);
+            Tap(KeyCode.RightArrow);
+            Tap(KeyCode.RightArrow);
+            Assert.Equal("Tab 2", Selected);
+            Assert.Equal(new[] { false, false, true }, Shown());
+
+            Tap(KeyCode.Z);
+            Assert.True(tabs[2].isOn);
+            Assert.Equal(new[] { false, false, true }, Shown());
+        }
+
         // Job 3: volume.
 
         private Slider BuildVolume(float valueAmount)
