@@ -6,7 +6,8 @@
  * its end and lying Stunned; Frozen when a balloon hits him down or he lands on ice; TakingDamage when a cannonball
  * hits him stunned or frozen (the right horn breaks at 4 lives, the left at 2); then TeleportingToSky, Casting a
  * spell up there and TeleportingToLane, landing on a random lane (Moving) to walk on. The parts set the next state
- * themselves. At 0 lives he is Dead: the other enemies surrender and KrampusEnd plays.
+ * themselves. At 0 lives he is Dead for good (his dash trigger goes off): the other enemies surrender and KrampusEnd
+ * plays.
  * Every client runs the same calls (the parts ask PhotonNetwork.isMasterClient before deciding); damage is decided
  * by the master through an RPC and the state is sent with OnPhotonSerializeView.
  */
@@ -178,6 +179,7 @@ public class Krampus : MonoBehaviour
         CurrentState = KrampusState.Dead;
         Rigidbody2D.velocity = Vector2.zero;
         Anim.SetBool("isDead", true);
+        _dash.DisableTrigger();    // no shot sends him dashing once dead
 
         // gifts still falling release enemies that flee at once
         foreach (KrampusGift gift in FindObjectsOfType<KrampusGift>())

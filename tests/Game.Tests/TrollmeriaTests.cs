@@ -557,6 +557,8 @@ namespace Game.Tests
 
             Shoot(landing, false);
             Assert.True(krampus.IsDead);
+            Shoot(Area(krampus.transform.position.x + 2.5f), false);   // a ball through his dash area
+            Assert.Equal(KrampusState.Dead, krampus.CurrentState);
             Assert.Equal(global::Troll.EnemyStates.Surrender, troll.EnemyState);
             Seconds(4.6f);                    // the hero comes and talks
             Assert.True(end.ghost.gameObject.activeSelf);
