@@ -1,7 +1,8 @@
 /*
- * Noobland's basic ranged enemy. Its prefab sets the Enemy fields; the class names the kind, which
- * kill statistics tell apart by type.
+ * Noobland's basic ranged enemy. It walks to its gate, stops at its attack range, attacks the castle on its
+ * delay, is slowed by honey, dies, cheers and surrenders as the Swordsman does (its prefab sets the range,
+ * damage and delay); the class names the kind, which kill statistics tell apart by type.
  */
-public class Archer : EnemyNoobland
+public class Archer : Swordsman
 {
 }

@@ -1,7 +1,8 @@
 /*
- * Trollmeria's basic melee enemy. Its prefab sets the Enemy fields; the class names the kind, which
- * kill statistics tell apart by type.
+ * Trollmeria's basic melee enemy. It walks to its gate, attacks the castle on its delay, is frozen by a water
+ * balloon and thaws, dies and flees as the WhaleHunter does (its prefab sets the range, damage, delay and what it
+ * throws); the class names the kind, which kill statistics tell apart by type.
  */
-public class Eskimo : EnemyTrollmeria
+public class Eskimo : WhaleHunter
 {
 }

@@ -196,7 +196,7 @@ public class Ogre : Enemy {
     public override void NormalMoveSpeed() {
         // Restores the starting magnitude but keeps the current sign, so the direction of travel
         // is unchanged.
-        moveSpeed = StartMoveSpeed * Mathf.Sign(moveSpeed);
+        moveSpeed = Mathf.Abs(StartMoveSpeed) * Mathf.Sign(moveSpeed);
     }
     
     public override void NerfedMoveSpeed(float percentage) {

@@ -202,7 +202,7 @@ public class Swordsman : Enemy
 
     public override void NormalMoveSpeed()
     {
-        moveSpeed = StartMoveSpeed * Mathf.Sign(moveSpeed);
+        moveSpeed = Mathf.Abs(StartMoveSpeed) * Mathf.Sign(moveSpeed);
     }
 
     public override void NerfedMoveSpeed(float percentage)

@@ -93,7 +93,7 @@ namespace Game.Tests
             hands.waitressItemHolder = Part<Transform>(p, 0.4f, 0.6f);
             hands.playerWings = Inactive("Wings", p);
             var talk = p.GetComponent<PlayerCommunication>(); // the realm's icons of the wheels
-            talk.chickenSprite = talk.noneCraftSprite = talk.batterySprite = Inactive("Icon", p);
+            talk.chickenSprite = talk.noneCraftSprite = talk.batterySprite = talk.torchSprite = Inactive("Icon", p);
             Resources.Register("Prefabs/Characters/PFAB_GenericCharacter", p);
         }
 
@@ -212,8 +212,9 @@ namespace Game.Tests
             var foe = go.AddComponent<T>();
             foe.maxHP = 5;
             foe.debris = new GameObject[0];
-            if (foe is Swordsman s) s.honeyDripParticle = Inactive("Drip", go);
-            if (foe is WhaleHunter w) w.defrostParticle = Part<ParticleSystem>(go);
+            if (foe is Swordsman s) { s.honeyDripParticle = Inactive("Drip", go); s.baseAttackRange = s.attackDamage = 1; }
+            if (foe is WhaleHunter w) { w.defrostParticle = Part<ParticleSystem>(go); w.attackRange = w.attackDamage = 1; w.harpoonPrefab = Part<SpriteRenderer>(go).transform; }
+            if (foe is Ogre o) { o.honeyDripParticle = Inactive("Drip", go); o.attackRange = o.attackDamage = 1; }
             if (walking) levelReady += () => { foe.moveSpeed = 1; foe.ForceStart(false, Part<Transform>(new GameObject("Gate"), 100)); };
             return foe;
         }
@@ -643,14 +644,14 @@ namespace Game.Tests
         [Fact]
         public void AWaterBalloonFreezesTheEnemiesInItsAreaAndOthersSlideOnTheIce()
         {
-            WaterBalloonBullet balloon = null; WhaleHunter frozen = null, walker = null;
+            WaterBalloonBullet balloon = null; EnemyTrollmeria frozen = null; WhaleHunter walker = null;
             Play(() =>
             {
                 balloon = BulletPrefab<WaterBalloonBullet>(ItemID.IceBullet);
                 balloon.durationTime = 3;
                 balloon.icePrefab = Effect<WaterBalloonIce>(ice => { ice.debuffSpriteTr = Part<Transform>(ice.gameObject); ice.debuffSprites = new SpriteRenderer[0]; });
                 Area(4);
-                frozen = Foe<WhaleHunter>(4, true);
+                frozen = Foe<Eskimo>(4, true);
                 walker = Foe<WhaleHunter>(0.5f, true);
             }, Keyboard);
 
@@ -721,18 +722,24 @@ namespace Game.Tests
 
         // ---- 8. Waves ----
 
-        [Fact]
-        public void WavesFromTheLevelTablesArePreviewedThenReleasedAndTheLastDeathCompletesTheLevel()
+        [Theory]
+        [InlineData("NB_01_ST_L1")]
+        [InlineData("TR_01_ST_L1")]
+        public void WavesFromTheLevelTablesArePreviewedThenReleasedAndTheLastDeathCompletesTheLevel(string levelScene)
         {
-            EnemySpawnPoint spawn = null; EnemyManager enemies = null; UIManager ui = null; EnemyPreviewManager previews = null;
+            scene = levelScene;
+            bool nb = scene.StartsWith("NB");
+            EnemySpawnPoint spawn = null; EnemyManager enemies = null; UIManager ui = null; EnemyPreviewManager previews = null; CannonBallBullet ball = null;
             Play(() =>
             {
                 enemies = level.gameObject.AddComponent<EnemyManager>();
+                level.gameObject.AddComponent<LevelStatistics>();
                 var canvas = Station("UI", 0);
                 ui = canvas.AddComponent<UIManager>();
                 ui.timerText = canvas.AddComponent<Text>();
                 ui.enemiesLeftText = Part<Text>(canvas);
                 ui.totalEnemiesText = Part<Text>(canvas);
+                On(HealthBarOf(ui));
                 ui.levelCompletePanel = Inactive("Level Complete", canvas);
                 ui.levelCompletePanel.AddComponent<CanvasGroup>();
                 ui.levelCompleteExitButton = Part<CustomButton>(ui.levelCompletePanel);
@@ -740,31 +747,47 @@ namespace Game.Tests
                 for (int i = 0; i < 3; i++) ui.playerCheerSlots.Add(Part<Animator>(canvas));
                 Station("Data Manager", 0).AddComponent<DataManager>();
 
-                var foe = Foe<Swordsman>(0);
-                sceneObjects.Remove(foe.gameObject);
-                foe.spawnCooldown = 2;
-                foe.moveSpeed = 1;
-                foe.previewGO = Inactive("Preview");
-                foe.previewGO.AddComponent<RectTransform>();
-                foe.previewGO.AddComponent<EnemyPreview>();
-                Part<Image>(foe.previewGO);
-                Resources.Register("Prefabs/UI/Preview", foe.previewGO);
-                Resources.Register("Prefabs/Enemies/Swordsman", foe.gameObject);
-                enemies.basicMeleePrefab = enemies.basicRangedPrefab = enemies.specialPrefab = enemies.miniBossPrefab = foe.gameObject;
+                var preview = Inactive("Preview");
+                preview.AddComponent<RectTransform>();
+                preview.AddComponent<EnemyPreview>();
+                Part<Image>(preview);
+                Resources.Register("Prefabs/UI/Preview", preview);
+                // the realm's melee, ranged, special and mini boss prefabs
+                var kinds = nb ? new Enemy[] { Foe<Swordsman>(0), Foe<Archer>(0), Foe<Bannerman>(0), Foe<Ogre>(0) } : new Enemy[] { Foe<Eskimo>(0), Foe<WhaleHunter>(0) };
+                foreach (var foe in kinds)
+                {
+                    sceneObjects.Remove(foe.gameObject);
+                    foe.spawnCooldown = 2;
+                    foe.moveSpeed = 1;
+                    foe.previewGO = preview;
+                    Resources.Register("Prefabs/Enemies/" + foe.name, foe.gameObject);
+                }
+                enemies.basicMeleePrefab = enemies.specialPrefab = enemies.miniBossPrefab = kinds[0].gameObject;
+                enemies.basicRangedPrefab = kinds[1].gameObject;
+                if (nb) { enemies.specialPrefab = kinds[2].gameObject; enemies.miniBossPrefab = kinds[3].gameObject; }
+                ball = BulletPrefab<CannonBallBullet>(ItemID.CannonBall);
+                ball.damage = 99;
 
-                var column = Station("Left_Previews", 0);
-                column.AddComponent<RectTransform>();
-                previews = column.AddComponent<EnemyPreviewManager>();
-                spawn = Station("Left_SpawnPoint", 0).AddComponent<EnemySpawnPoint>();
-                spawn.gate = Part<Transform>(spawn.gameObject, 200);
-                spawn.enemyPreviewManager = previews;
+                foreach (var side in nb ? new[] { "Left", "Right" } : new[] { "Left" })
+                {
+                    var column = Station(side + "_Previews", 0);
+                    column.AddComponent<RectTransform>();
+                    var point = Station(side + "_SpawnPoint", 0).AddComponent<EnemySpawnPoint>();
+                    point.isRightSide = side == "Right";
+                    point.gate = Part<Gate>(point.gameObject, point.isRightSide ? -3 : 3).transform;
+                    point.enemyPreviewManager = column.AddComponent<EnemyPreviewManager>();
+                    Area(point.isRightSide ? 12 : -12, -3.5f);
+                    spawn ??= point;
+                    previews ??= point.enemyPreviewManager;
+                }
             }, Keyboard);
+            level.uiManager = ui;             // found on enable, as the scene's objects wake together
 
-            // NB_Spawnpoint_1 and NB_1_Waves_1 (level 1, one player): waves of 2, 2 and 3 from the left
+            // <realm>_Spawnpoint_1 and <realm>_1_Waves_1 (level 1, one player): waves of 2, 2 and 3 from the left
             Assert.Equal(new Vector3(-14, -3.5f, 0), spawn.transform.localPosition);
             Assert.Equal(new[] { 10f, 20f, 20f }, spawn.waves.ConvertAll(w => w.timeToSpawn));
-            Assert.Equal(7, enemies.TotalEnemiesCount);
-            Assert.True(ui.isMeleeStage && ui.isRangedStage && !ui.isMinibossStage);
+            Assert.Equal(nb ? 16 : 7, enemies.TotalEnemiesCount);   // NB_01's right: 4 melee, 3 ranged, a bannerman and an ogre
+            Assert.True(ui.isMeleeStage && ui.isRangedStage && ui.isMinibossStage == nb);
 
             Seconds(9.8f);
             Assert.Empty(previews.previews);
@@ -774,19 +797,23 @@ namespace Game.Tests
             Seconds(2.1f);
             Assert.Empty(previews.previews);
             Seconds(2.5f);
-            Assert.Equal(2, Object.FindObjectsOfType<Swordsman>().Length);
+            Assert.Equal(2, Object.FindObjectsOfType<Enemy>().Length);
             Seconds(15.5f);
             Assert.Equal(2, previews.previews.Count); // melee and ranged of the second wave
-            Seconds(30);
-            var foes = Object.FindObjectsOfType<Swordsman>();
-            Assert.Equal(7, foes.Length);
+            Seconds(35);
+            var foes = Object.FindObjectsOfType<Enemy>();
+            Assert.Equal(nb ? 16 : 7, foes.Length);
+            Assert.All(foes, f => Assert.True(f.Anim.GetBool("isAttacking"))); // each at its gate
 
-            foreach (var f in foes[1..]) f.TakeDamage(99, (PlayerShot)null);
-            Seconds(0.5f);
-            Assert.Equal(1, enemies.EnemiesCount);
-            Assert.False(ui.levelCompletePanel.activeSelf);
-            foes[0].TakeDamage(99, (PlayerShot)null);
-            Frames(2);
+            foreach (var f in foes) f.SendMessage("Attack");
+            Seconds(0.6f);                    // the harpoons land
+            Assert.Equal(1 - foes.Length / 100f, ui._healthBar.healthbar.fillAmount, 3);
+            Drop(ball, -12);
+            Seconds(1.5f);
+            Assert.Equal(foes.Length - 7, enemies.EnemiesCount);
+            Assert.Equal(!nb, ui.levelCompletePanel.activeSelf);
+            if (nb) Drop(ball, 12);
+            Seconds(1.5f);
             Assert.Equal("0", ui.enemiesLeftText.text);
             Assert.True(ui.levelCompletePanel.activeSelf);
             Assert.True(level.isComplete && level.isGameOver);

@@ -116,6 +116,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BannermanBuffsTheSwordsmanNearHimForHisBuffTimeAndDiesAsSpecial()
+        {
+            BuildLevel("NB_01_ST_L1", 2);
+            var swordsman = Swordsman(6f);
+            swordsman.ForceStart(true, leftGate);
+            var bannerman = Enemy<Bannerman>(7f, 1, 2f);
+            bannerman.honeyDripParticle = Inactive("Drip", bannerman.gameObject);
+            bannerman.buffRadius = 1f;
+            bannerman.moveSpeedBuff = bannerman.attackSpeedBuff = 50f;
+            bannerman.BuffTime = 1f;
+            bannerman.gameObject.SetActive(true);
+            bannerman.ForceStart(true, leftGate);
+
+            Frames(2);
+            Assert.True(swordsman.IsBuffed);
+            Assert.False(bannerman.IsBuffed);
+            Assert.Equal(-3f, swordsman.moveSpeed);
+            Assert.Equal(0.5f, swordsman.attackDelay, 3);
+            Assert.Equal(1, stats.EnemiesBuffed);
+            Seconds(1.1f);                    // out of his reach, the buff is over
+            Assert.False(swordsman.IsBuffed);
+            Assert.Equal(-2f, swordsman.moveSpeed);
+            Assert.Equal(1f, swordsman.attackDelay, 3);
+            Assert.Equal(1, stats.EnemiesBuffed);
+
+            var shot = new PlayerShot(1, 0, 0, 0, 0);
+            bannerman.TakeDamage(1, shot);
+            Frames();
+            Assert.True(bannerman.IsDead);
+            Assert.Equal(1, shot.SpecialEnemiesKilled);
+            Assert.Equal(0, shot.MeleeEnemiesKilled);
+            Assert.Equal(1, enemies.EnemiesCount);
+        }
+
+        [Fact]
         public void HoneySlowsTheSwordsmanUntilItDries()
         {
             BuildLevel("NB_01_ST_L1", 1);
