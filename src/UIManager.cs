@@ -420,13 +420,13 @@ public class UIManager : Photon.PunBehaviour
         s = AchievementConstants.ACH_FEAT_TROLL_SLAYER.ToString();
 
         if (FindObjectOfType<AchievementController>().CheckAchievement(s) && ach.CheckAchievement(s))
-            UnlockCharacter("Midget Ogre");
+            UnlockCharacter("lblMidgetOgre");
         s = AchievementConstants.ACH_FEAT_CHICKEN_FEEDS.ToString();
         if (FindObjectOfType<AchievementController>().CheckAchievement(s) && ach.CheckAchievement(s))
-            UnlockCharacter("Chef");
+            UnlockCharacter("lblChef");
         s = AchievementConstants.ACH_FEAT_FROZEN_ENEMIES.ToString();
         if (ach.CheckAchievement(s))
-            UnlockCharacter("Savage");
+            UnlockCharacter("lblSavage");
     }
 
     /// <summary>

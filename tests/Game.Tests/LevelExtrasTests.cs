@@ -128,18 +128,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AfterAGameOverTheEnemiesDamageSharesMakeAHundred()
+        public void AfterAGameOverTheEnemiesDamageSharesMakeAHundredAndTheTrollSlayerUnlocksTheMidgetOgre()
         {
             BuildLevel("TR_02_ST_L2");
             stats.AddDamageToMelee(50.5f);
             stats.AddDamageToRanged(20.5f);
             stats.AddDamageToMiniBoss(25.5f);
             ui.isGameOver = true;
+            Assert.True(SteamManager.Initialized);
+            SteamUserStats.SetAchievement(AchievementConstants.ACH_FEAT_TROLL_SLAYER.ToString());
+            ui.charUnlocker = Inactive("Unlocker", ui.gameObject);
+            var unlocker = ui.charUnlocker.AddComponent<CharacterUnlocker>();
+            unlocker.characterImage = Add<Image>("Image", ui.charUnlocker);
+            unlocker.characterName = Add<Text>("Name", ui.charUnlocker);
 
             OpenStatisticsPanel();
             Assert.Equal("55%", Number(panel.EnemiesContainer, "Enemies/Trollmeria/UI_Icon_Eskimo"));
             Assert.Equal("20%", Number(panel.EnemiesContainer, "Enemies/Trollmeria/UI_Icon_Whalehunter"));
             Assert.Equal("25%", Number(panel.EnemiesContainer, "Enemies/Trollmeria/UI_Icon_Troll"));
+            // the troll-slayer achievement unlocks the Midget Ogre, shown and saved
+            Assert.Equal("Midget Ogre", unlocker.characterName.text);
+            Assert.False(new CharacterManager().LoadCharacterData().Find(c => c.CharacterName == "lblMidgetOgre").IsLocked);
         }
 
         [Fact]
