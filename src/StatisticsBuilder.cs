@@ -54,10 +54,13 @@ public class StatisticsBuilder : MonoBehaviour {
                 _statisticsUi.SpawnedSpecialItemsRow = CreateRow("UI_Icon_WaterBalloon", scroll);
                 _statisticsUi.LoadedSpecialItemsRow = CreateRow("UI_Icon_LoadWaterBallon", scroll);
                 _statisticsUi.SpawnedTorchesRow = CreateRow("UI_Icon_Torch", scroll);
+                _statisticsUi.BraziersLitRow = CreateRow("UI_Icon_Brazier_Lit", scroll);
                 break;
             case Realm.Punsylvania:
+                _statisticsUi.SpawnedSpecialItemsRow = CreateRow("UI_Icon_Egg", scroll);
                 _statisticsUi.CraftedSpecialItemsRow = CreateRow("UI_Icon_Chicken", scroll);
                 _statisticsUi.LoadedSpecialItemsRow = CreateRow("UI_Icon_LoadedChicken", scroll);
+                _statisticsUi.BatteriesReplacedRow = CreateRow("UI_Icon_Battery", scroll);
                 break;
         }
     }

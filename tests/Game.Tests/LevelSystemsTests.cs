@@ -316,10 +316,13 @@ namespace Game.Tests
             return scroll;
         }
 
-        [Fact]
-        public void StatisticsPanelOpensWithEachPlayersCountsAndTheBestHighlighted()
+        [Theory]
+        [InlineData("NB_02_ST_L2", 10)]
+        [InlineData("TR_02_ST_L2", 11)]
+        [InlineData("PN_02_ST_L2", 11)]
+        public void StatisticsPanelOpensWithEachPlayersCountsAndTheBestHighlighted(string scene, int craftingRows)
         {
-            BuildLevel("NB_02_ST_L2");
+            BuildLevel(scene);
             players[0].PlayerStatistics.AddSpawnedOre();
             players[0].PlayerStatistics.AddSpawnedOre();
             players[1].PlayerStatistics.AddSpawnedOre();
@@ -347,7 +350,7 @@ namespace Game.Tests
             Assert.Equal("1", panel.OresRow.playerTwoCount.text);
             Assert.Equal("<color=#00ff00ff>3</color>", panel.OresRow.totalCount.text);
             Assert.Equal("<color=#00ff00ff>2</color>", panel.MeleeEnemiesKilledRow.playerTwoCount.text);
-            Assert.Equal(10, panel.craftingScroll.content.childCount);
+            Assert.Equal(craftingRows, panel.craftingScroll.content.childCount);
         }
 
         [Fact]
