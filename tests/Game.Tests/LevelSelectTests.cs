@@ -285,6 +285,8 @@ namespace Game.Tests
             Assert.Equal("1", levelField.InputField.text);
             levelField.InputField.text = "0";
             Assert.Equal("1", levelField.InputField.text);
+            modes.Dropdown.value = 1;
+            Assert.Equal(GameMode.Any, modes.CurrentSelectedGameMode);
         }
 
         [Fact]
@@ -296,7 +298,7 @@ namespace Game.Tests
             data.UnlockAllRealmLevels(Realm.Trollmeria, GameMode.Normal);
             data.UnlockAllRealmLevels(Realm.Punsylvania, GameMode.Normal);
             BuildHostForm();
-            Assert.Equal(new[] { "Normal", "Hardcore", "Any", "Unfiltered" }, Options(modes));
+            Assert.Equal(new[] { "Normal", "Any", "Unfiltered", "Hardcore" }, Options(modes));
             Assert.Equal(new[] { "Any", "Noobland", "Trollmeria", "Punsylvania" }, Options(hostRealm));
             Assert.True(Open(realms, Realm.Punsylvania));
             Assert.Equal(18, Options(levels).Count());
@@ -307,6 +309,8 @@ namespace Game.Tests
             Assert.Equal(Realm.Trollmeria, hostRealm.CurrentSelectedRealm);
 
             modes.Dropdown.value = 1;
+            Assert.Equal(GameMode.Any, modes.CurrentSelectedGameMode);
+            modes.Dropdown.value = 3;
             Assert.Equal(GameMode.Hardcore, modes.CurrentSelectedGameMode);
             Assert.False(Open(realms, Realm.Trollmeria));
         }
