@@ -18,7 +18,9 @@ public class HostRealmDropdown : MonoBehaviour
 	}
 
 	void ChangeRealm(int value){
-        CurrentSelectedRealm = (Realm)(value - 1);
+        CurrentSelectedRealm = value == 0 ? Realm.None : (Realm)(value - 1);
+        if (value > 0)
+            RealmMaxLevel = DataManager.Instance.LevelProperties.GetRealmMainPathMaxUnlockedLevel(CurrentSelectedRealm) + 1; // ids count from 0, the level field from 1
 	}
 
 	void AddOptions(){

@@ -307,6 +307,8 @@ namespace Game.Tests
             Assert.Equal("Noobland Castle 13", levels.CurrentSelectedLevel.name);
             hostRealm.Dropdown.value = 2;
             Assert.Equal(Realm.Trollmeria, hostRealm.CurrentSelectedRealm);
+            levelField.InputField.text = "20";
+            Assert.Equal("12", levelField.InputField.text);
 
             modes.Dropdown.value = 1;
             Assert.Equal(GameMode.Any, modes.CurrentSelectedGameMode);

@@ -244,6 +244,9 @@ namespace Game.Tests
             roomList.FilterRooms(filter);
             Assert.Equal(new[] { "Castle" }, Listed);
             Assert.False(roomList.FilterPanel.activeSelf);
+            filter.RealmDropdown.GetComponent<Dropdown>().value = 0;
+            roomList.FilterRooms(filter);
+            Assert.Equal(new[] { "Castle", "Swamp" }, Listed);
 
             roomList.JoinRoom("Swamp");
             Frames(2);
