@@ -490,13 +490,19 @@ public class CharacterSelect : Photon.PunBehaviour
                 {
                     int index = i - 1;
                     if (index < InputManager.Devices.Count)
+                    {
+                        InputManager.Devices[index].PlayerNumber = (PlayerNumber)index;
                         s.EnableSlot(index);
+                    }
                 }
             }
             else
             {
                 if (i < InputManager.Devices.Count)
+                {
+                    InputManager.Devices[i].PlayerNumber = (PlayerNumber)i;
                     s.EnableSlot(i);
+                }
             }
         }
     }

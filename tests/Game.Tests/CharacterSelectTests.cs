@@ -192,17 +192,21 @@ namespace Game.Tests
             Assert.Equal("SCN_IntroCinematics", SceneManager.GetActiveScene().name);
         }
 
-        [Fact]
-        public void PluggedGamepadTakesASlotAndUnpluggingFreesIt()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PluggedGamepadTakesASlotAndUnpluggingFreesIt(bool pluggedBeforeTheScreen)
         {
-            BuildCharacterSelect("NB_03_ST_L3");
-            Assert.True(slots[1].lockedScreen.activeSelf);
             var pad = new InputDevice("Xbox 360 Controller");
-            InputManager.AttachDevice(pad);
+            if (pluggedBeforeTheScreen) InputManager.AttachDevice(pad);
+            BuildCharacterSelect("NB_03_ST_L3");
+            Assert.Equal(!pluggedBeforeTheScreen, slots[1].lockedScreen.activeSelf);
+            if (!pluggedBeforeTheScreen) InputManager.AttachDevice(pad);
             Frames();
             Assert.False(slots[1].lockedScreen.activeSelf);
             Press(pad.Action1);
             Press(pad.Action1);
+            Assert.Equal("UI_XBOX_ACTION_2_BUTTON", slots[1].ConfirmButtonImage.sprite.name);
             var taken = slots[1].SelectedPlayerCharacter.Character.Id;
             Assert.True(slots[0].AvaiableCharacters.Single(c => c.Id == taken).WasSelected);
 
