@@ -125,7 +125,7 @@ public class UIManager : Photon.PunBehaviour
     /// The reference to the enemy manager.
     /// </summary>
     public EnemyManager _enemyManager { get; set; }
-    public EndScreenAnalytics endScreenAnalytics { get; set; }
+    public EndScreenAnalytics endScreenAnalytics { get { return EndScreenAnalytics.Instance; } }
 
     /// <summary>
     /// To switch up the character unlock ui

@@ -247,7 +247,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WeaponLoadsFiresGetsDirtyAndIsCleaned()
+        public void WeaponLoadsFiresGetsDirtyIsCleanedAndShowsInTheAnalytics()
         {
             BuildLevel("NB_01_ST_L1");
             BuildWeapon();
@@ -293,6 +293,11 @@ namespace Game.Tests
             Assert.False(weapon.barBackground.activeSelf);
             Assert.Equal(1, players[0].PlayerStatistics.PlayerActions.CannonsCleaned);
             Assert.True(weapon.CheckMaterial(ItemID.CannonBall));
+
+            ui.ToggleAnalytics();
+            Assert.True(analytics.canvas.activeSelf);
+            ui.ToggleAnalytics();
+            Assert.False(analytics.canvas.activeSelf);
         }
     }
 }
