@@ -129,7 +129,7 @@ public class Brazier : InteractableObject
                 {
                     Extinguish();
                 }
-                else
+                else if (PhotonNetwork.isMasterClient)
                 {
                     PhotonView.RPC("Extinguish", PhotonTargets.All);
                 }
