@@ -19,8 +19,9 @@ public class BrazierExtinguishSpell : KrampusSpell
 	public override void OnSpellCasted()
 	{
 		base.OnSpellCasted();
+		int litCount = Braziers.Where(b => b.IsActive).Count();
 		ExtinguishBraziers();
-		FindObjectOfType<LevelStatistics>().BraziersExtinguishedByKrampus(Braziers.Count);
+		FindObjectOfType<LevelStatistics>().BraziersExtinguishedByKrampus(litCount);
 	}
 
 	public override void OnSpellCastedOnline()
@@ -49,6 +50,10 @@ public class BrazierExtinguishSpell : KrampusSpell
 	{
 		foreach (Brazier brazier in Braziers)
 		{
+			if (!brazier.IsActive)
+			{
+				continue;
+			}
 			brazier.IsActive = false;
 			brazier.barBackground.SetActive(false);
 			brazier.Extinguish();
