@@ -61,7 +61,7 @@ public class CannonCollision : MonoBehaviour
             player.RemoveInteractivity(_cBase);
             _cBase.Deselect();
             _cBase.CannonShot.ShowTrajectory = false;
-            player.Cannon = _cBase ? null : _cBase;
+            if (player.Cannon == _cBase) player.Cannon = null;
         }
     }
 }
