@@ -172,7 +172,7 @@ public class CannonShot : MonoBehaviour
     public IEnumerator WaitForRpc()
     {
         WasBulletShotOnline = true;
-        var pingInSeconds = Mathf.Clamp(((float)PhotonNetwork.GetPing() / 2) / 100, 0.1f, ((float)PhotonNetwork.GetPing() / 2) / 100);
+        var pingInSeconds = Mathf.Clamp(((float)PhotonNetwork.GetPing() / 2) / 1000, 0.1f, ((float)PhotonNetwork.GetPing() / 2) / 1000);
         yield return new WaitForSeconds(pingInSeconds);
         WasBulletShotOnline = false;
     }
