@@ -38,6 +38,7 @@ public class CannonSounds : MonoBehaviour
             case ItemID.Honeyflask:
                 AudioManager.Instance.PlayEvent("Load_Honey_Flask", gameObject);
                 break;
+            case ItemID.IceBullet:
             case ItemID.WaterBalloon:
                 AudioManager.Instance.PlayEvent("Load_Ice_Cube", gameObject);
                 break;
