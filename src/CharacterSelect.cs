@@ -260,7 +260,8 @@ public class CharacterSelect : Photon.PunBehaviour
 
 
         CharacterSelector mainSlot = characterSlots.FirstOrDefault(cs => cs.PlayerInputNumber == device.PlayerNumber);
-        mainSlot.characterFrame.labels.SetChoose();
+        if (mainSlot != null)
+            mainSlot.characterFrame.labels.SetChoose();
 
         AllPlayersReady();        
     }
@@ -377,7 +378,7 @@ public class CharacterSelect : Photon.PunBehaviour
         int mySlotId = (int)PhotonNetwork.player.CustomProperties["SlotId"];
         CharacterSelector mySlot = characterSlots[mySlotId];
         if (PhotonNetwork.isMasterClient)
-            PhotonNetwork.room.CustomProperties["LevelName"] = "IN-GAME";
+            PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "LevelName", "IN-GAME" } });
         GameManager.Instance.SelectedPlayerCharacterOnline = mySlot.SelectedPlayerCharacter;
         GameManager.Instance.SelectedPlayerCharacterOnline.PlayerName = mySlot.PlayerName;
         StartCoroutine(StartGameOnline(3));
@@ -407,13 +408,14 @@ public class CharacterSelect : Photon.PunBehaviour
     [PunRPC]
     public void LoadLevelOnline()
     {
-        if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblTrainer")))
+        List<PlayerCharacter> chosen = characterSlots.Where(s => s.SelectedPlayerCharacter != null).Select(s => s.SelectedPlayerCharacter).ToList();
+        if (chosen.Exists(x => x.Character.CharacterName == "lblTrainer"))
         {
-            if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblBabuskha")))
+            if (chosen.Exists(x => x.Character.CharacterName == "lblBabuskha"))
             {
-                if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblMidgetOgre")))
+                if (chosen.Exists(x => x.Character.CharacterName == "lblMidgetOgre"))
                 {
-                    if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblBlacksmith")))
+                    if (chosen.Exists(x => x.Character.CharacterName == "lblBlacksmith"))
                     {
                         AchievementController GMAchievements = GameManager.Instance.GetComponent<AchievementController>();
                         GMAchievements.UnlockAchievement(AchievementConstants.ACH_FEAT_MUSCLE_POWER);
@@ -422,13 +424,13 @@ public class CharacterSelect : Photon.PunBehaviour
             }
         }
 
-        if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblGypsy")))
+        if (chosen.Exists(x => x.Character.CharacterName == "lblGypsy"))
         {
-            if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblWaitress")))
+            if (chosen.Exists(x => x.Character.CharacterName == "lblWaitress"))
             {
-                if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblPrincess")))
+                if (chosen.Exists(x => x.Character.CharacterName == "lblPrincess"))
                 {
-                    if (GameManager.Instance.selectedCharacters.Exists(x => x.Character.CharacterName == LocalizationText.GetText("lblBlacksmith")))
+                    if (chosen.Exists(x => x.Character.CharacterName == "lblBlacksmith"))
                     {
                         AchievementController GMAchievements = GameManager.Instance.GetComponent<AchievementController>();
                         GMAchievements.UnlockAchievement(AchievementConstants.ACH_FEAT_GIRL_POWER);

@@ -204,6 +204,9 @@ namespace Game.Tests
             if (!pluggedBeforeTheScreen) InputManager.AttachDevice(pad);
             Frames();
             Assert.False(slots[1].lockedScreen.activeSelf);
+            var extra = new InputDevice("Xbox 360 Controller");
+            InputManager.AttachDevice(extra); // every slot is taken
+            InputManager.DetachDevice(extra);
             Press(pad.Action1);
             Press(pad.Action1);
             Assert.Equal("UI_XBOX_ACTION_2_BUTTON", slots[1].ConfirmButtonImage.sprite.name);
