@@ -426,7 +426,7 @@ public class CharacterSelector : MonoBehaviour {
 
 		if(SelectedPlayerCharacter != null)
         {
-            if (Module.UiKeyboardCancelInput() || Module.UiKeyboardCancelInput() || Module.UiCancelInput(Module.UiDevice))
+            if (Module.UiKeyboardCancelEscapeInput() || Module.UiKeyboardCancelInput() || Module.UiCancelInput(Module.UiDevice))
             {
                 characterFrame.SelectCharacter();
                 PlayerReady = false;
