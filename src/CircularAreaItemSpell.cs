@@ -75,6 +75,10 @@ public class CircularAreaItemSpell : ItemDowngradeSpell {
     [PunRPC]
     public void CreateRandomAreaOnline(int randomIndex) {
         var items = GetUpgradedItems();
+        if (items == null || randomIndex < 0 || randomIndex >= items.Count) {
+            selectedItemTr = null;
+            return;
+        }
         var selectedItem = items[randomIndex];
         selectedItemTr = selectedItem.transform;
         
