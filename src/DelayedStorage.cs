@@ -122,6 +122,9 @@ public class DelayedStorage : InteractableObject
             _player.PlayerController.EnableMovement();
             _player = null;
             _isGettingItem = false;
+            _Timer = 0;
+            barParent.SetActive(false);
+            Anim.SetBool("isBeingUsed", false);
         }
 
         Anim.enabled = false;
