@@ -123,6 +123,9 @@ public class Enemy : MonoBehaviour {
     }
 
     public virtual void LateUpdate() {
+        if (IsDead) {
+            return;
+        }
         //ORDER BY Y POSITION TO ACHIEVE ISOMETRIC VIEW
         Spr.sortingOrder = Mathf.Abs(Mathf.RoundToInt((transform.position.y - 100) * 100));
     }
@@ -261,6 +264,7 @@ public class Enemy : MonoBehaviour {
         }
         Spr.sortingLayerName = "Castle";
         Spr.sortingOrder = -50;
+        IsDead = true;
         Rb.freezeRotation = false;
         Rb.velocity = Vector2.zero;
     }
