@@ -268,6 +268,9 @@ public class EnemySpawnPoint : MonoBehaviour
             if (!PhotonNetwork.isMasterClient)
                 return;
 
+            if (LevelManager.Instance.isGameOver)
+                return;
+
             _timer += Time.deltaTime;
 
 
