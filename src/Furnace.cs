@@ -214,8 +214,16 @@ public class Furnace : Workstation
             }
         }
         _anim.enabled = true;
-        smokeEmitter.Stop();
-        lightEmitter.SetActive(false);
+        if (Item != null && !isWorkDone)
+        {
+            smokeEmitter.Play();
+            lightEmitter.SetActive(true);
+        }
+        else
+        {
+            smokeEmitter.Stop();
+            lightEmitter.SetActive(false);
+        }
     }
     
     public override void WorkDone()
