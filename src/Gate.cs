@@ -64,7 +64,7 @@ public class Gate : MonoBehaviour
 
         if (gateIndex >= gatesSprites.Length)
         {
-            spr.sprite = null;
+            spr.sprite = gatesSprites.Length > 0 ? gatesSprites[gatesSprites.Length - 1] : null;
             yield break;
         }
 
