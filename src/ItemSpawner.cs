@@ -328,8 +328,9 @@ public class ItemSpawner : MonoBehaviour
                 path = PUN_PrefabFinder.FindPrefab(ItemID.Egg, scene);
                 
                 GameObject chickenEgg = PhotonNetwork.Instantiate(path, transform.position, Quaternion.identity, 0);
-                var chickenEggScript = chickenEgg.GetComponent<UpgradableItem>();
+                var chickenEggScript = chickenEgg.GetComponent<EggIten>();
                 chickenEggScript.UpgradeItem();
+                chickenEggScript.Tangible();
                 return chickenEgg;
 
             default:
