@@ -240,4 +240,12 @@ public class KrampusGift : MonoBehaviour
 
     GameManager.Instance.gameOverEvent -= OnGameOver;
   }
+
+  private void OnDestroy()
+  {
+    if (GameManager.Instance != null)
+    {
+      GameManager.Instance.gameOverEvent -= OnGameOver;
+    }
+  }
 }
