@@ -155,6 +155,7 @@ public class KrampusMovement : MonoBehaviour
       }
       else if (PhotonNetwork.isMasterClient)
       {
+        _crashTimer = 0f;
         _krampus.PhotonView.RPC("OnCrash", PhotonTargets.AllViaServer);
       }
     }
