@@ -108,9 +108,9 @@ public class LevelButtonBackup : CustomButton
     private void TweenPanels()
     {
         GameObject go = EventSystem.current.currentSelectedGameObject;
-        LevelButton levelButton = go.GetComponent<LevelButton>();
+        LevelButtonBackup levelButton = go.GetComponent<LevelButtonBackup>();
 
-        // Nothing slides when the selected object has no LevelButton, or when the previous
+        // Nothing slides when the selected object has no LevelButtonBackup, or when the previous
         // selection is in the same realm.
         if (levelButton == null)
             return;
