@@ -27,7 +27,9 @@ public class LevelInputField : MonoBehaviour {
 
     public void ClampMaxLevel(string value)
     {
-        int num = string.IsNullOrEmpty(value) ? 1 : Convert.ToInt32(value);
+        int num = 1;
+        if (!string.IsNullOrEmpty(value) && !int.TryParse(value, out num))
+            num = value[0] == '-' ? 0 : int.MaxValue;
         if (num > FurthestLevel)
             InputField.text = Mathf.Clamp(num, 1, FurthestLevel).ToString();
         else if (num <= 0)

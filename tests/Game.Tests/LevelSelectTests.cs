@@ -309,6 +309,8 @@ namespace Game.Tests
             Assert.Equal(Realm.Trollmeria, hostRealm.CurrentSelectedRealm);
             levelField.InputField.text = "20";
             Assert.Equal("12", levelField.InputField.text);
+            levelField.InputField.text = "-";
+            Assert.Equal("1", levelField.InputField.text);
 
             modes.Dropdown.value = 1;
             Assert.Equal(GameMode.Any, modes.CurrentSelectedGameMode);
