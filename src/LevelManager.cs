@@ -313,6 +313,8 @@ public class LevelManager : Photon.PunBehaviour
         }
 
         _castleHealth += amount;
+        if (_castleHealth > startCastleHealth)
+            _castleHealth = startCastleHealth;
     }
 
     private Gate MinDistanceGate(Vector2 damageSource)
