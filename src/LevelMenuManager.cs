@@ -121,6 +121,7 @@ public class LevelMenuManager : PunBehaviour
 				}
 				
 				UIManager.Instance.popUpManger.DefaultAction();
+				return;
 			}
 			else if (Pause.IsGamePaused)
 			{
