@@ -472,7 +472,7 @@ public class LevelSelect : PunBehaviour
     public void ChangeInitialPanelPositions(float xposition)  // changes the initial position of master panel so that it isnt always centered at noobland flags
     {
         // Sets the position at once, with no tween.
-        masterPanelTr.localPosition = new Vector2(xposition, masterPanelTr.position.y);
+        masterPanelTr.localPosition = new Vector3(xposition, masterPanelTr.localPosition.y, masterPanelTr.localPosition.z);
     }
 
     public void RealmCameraTween(float xposition, float duration)
