@@ -149,7 +149,7 @@ public class LevelUnlocker : MonoBehaviour
 
         GameMode currentGameMode = gameManager.SelectedGameMode;
         PlayedLevelInfo lastplayedLevel = gameManager.LastBeatenLevel;
-        List<PlayedLevelInfo> levelsToUnlock = gameManager.LevelsToUnlock;
+        List<PlayedLevelInfo> levelsToUnlock = gameManager.LevelsToUnlock.ToList();
         int lastLevelIndex = lastplayedLevel == null ? -99 : lastplayedLevel.LevelIndex;
 		List<int> levelsToUnlockIndexes = !levelsToUnlock.Any() ? new List<int>() : levelsToUnlock.Select(l => l.LevelIndex).ToList();
 
