@@ -66,7 +66,7 @@ public class MadScientist : EnemyPunsylvania {
         GetClosestTargetedAreaOfEffect();
         Tr.position = new Vector3(Tr.position.x, Tr.position.y + 1, Tr.position.z);
         if(Spr.flipX) {
-            var pos = new Vector3(-0.47f, deviceEffect.localPosition.x, deviceEffect.localPosition.z);
+            var pos = new Vector3(-0.47f, deviceEffect.localPosition.y, deviceEffect.localPosition.z);
             deviceEffect.localPosition = pos;
         }
     }
@@ -369,7 +369,7 @@ public class MadScientist : EnemyPunsylvania {
                 .SetEase(Ease.InQuad);
 
             //Delete
-            obj.GetComponent<SpriteRenderer>().DOFade(0, 1).SetDelay(2f);
+            obj.GetComponent<SpriteRenderer>().DOFade(0, 1).SetDelay(2f).OnComplete(() => Destroy(obj));
 
             obj.GetComponent<SpriteRenderer>().sortingLayerName = "Castle";
             obj.GetComponent<SpriteRenderer>().sortingOrder = -50;
