@@ -43,7 +43,7 @@ public class PlayerInputManager : MonoBehaviour
 	/// </summary>
 	private void GetInputs()
 	{
-		if (!CurrentScene.Contains("Stage") || PlayerInputs.Count < 2)
+		if (!CurrentScene.Contains("Stage") || (PlayerInputs != null && PlayerInputs.Count < 2))
 		{
 			return;
 		}
