@@ -245,7 +245,7 @@ public class PlayerInteractions : MonoBehaviour
     public IEnumerator WaitForRpc(float itemUpgradeTime)
     {
         WaitingForRpcResponse = true;
-        var pingInSeconds = Mathf.Clamp(((PhotonNetwork.GetPing() / 2f) / 100), ((PhotonNetwork.GetPing() / 2.5f) / 100), itemUpgradeTime);
+        var pingInSeconds = Mathf.Clamp(((PhotonNetwork.GetPing() / 2f) / 1000), ((PhotonNetwork.GetPing() / 2.5f) / 1000), itemUpgradeTime);
         yield return new WaitForSeconds(pingInSeconds);
         WaitingForRpcResponse = false;
     }
@@ -371,7 +371,7 @@ public class PlayerInteractions : MonoBehaviour
         float objDistance = Mathf.Infinity;
         for (var i = 0; i < interactableObjects.Count; i++)
         {
-            if (interactableObjects[i].GetComponent<Item>())
+            if (interactableObjects[i] != null && interactableObjects[i].GetComponent<Item>())
             {
                 var item = interactableObjects[i] as Item;
 
@@ -385,7 +385,6 @@ public class PlayerInteractions : MonoBehaviour
 
             if (interactableObjects[i] == null)
             {
-                interactableObjects[i].Deselect();
                 interactableObjects.RemoveAt(i);
                 return;
             }
@@ -400,7 +399,7 @@ public class PlayerInteractions : MonoBehaviour
             }
         }
 
-        for (var i = 0; i < interactableObjects.Count; i++)
+        for (var i = interactableObjects.Count - 1; i >= 0; i--)
         {
             if (ObjectSelected == null)
             {
