@@ -18,6 +18,7 @@ public class PlayerShot
         this.RangedEnemiesKilled = rangedEnemies;
         this.MiniBossesKilled = miniBosses;
         this.SpecialEnemiesKilled = specialEnemies;
+        this.TotalEnemiesKilled = meleeEnemies + rangedEnemies + miniBosses + specialEnemies;
     }
 
     public void AddMeleeEnemyKilled()
