@@ -56,16 +56,19 @@ public class ResolutionSelector : MonoBehaviour, ISubmitHandler
         }
         else
         {
-            // The height is not a preset, so the nearest smaller preset is used. Example: a
+            // The height is not a preset, so the nearest smaller preset is used, or the smallest
+            // preset when none is smaller. Example: a
             // 1200-high display stops at 1440 (index 6) and takes 1080 instead.
             for (var i = 0; i < resolutionsHeight.Length; i++)
             {
                 if (resolutionsHeight[i] >= currentScreenHeight)
                 {
-                    currentScreenHeight = resolutionsHeight[i - 1];
+                    currentScreenHeight = resolutionsHeight[Math.Max(i - 1, 0)];
                     break;
                 }
             }
+            if (currentScreenHeight > resolutionsHeight.Last())
+                currentScreenHeight = resolutionsHeight.Last();
             var indexHeight = resolutionsHeight.ToList().FindIndex(x => x == currentScreenHeight);
             var options = new List<string>();
             for (var i = 0; i < resolutionsHeight.Count(); i++)
