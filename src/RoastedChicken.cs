@@ -188,6 +188,11 @@ public class RoastedChicken : MonoBehaviour
 
     public void TakeDamage(float hpLost)
     {
+        if (health <= 0)
+        {
+            return;
+        }
+
         health -= hpLost;
         chickenBitsLight.Play();
 
