@@ -108,6 +108,7 @@ public class RoastedChickenArea : MonoBehaviour
 		    if (Chickens[i] == chicken.transform)
 		    {
 		        Chickens.RemoveAt(i);
+		        i--;
 		    }
 		}
 
