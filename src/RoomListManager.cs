@@ -166,7 +166,7 @@ public class RoomListManager : Photon.PunBehaviour
             var privacy = (Privacy)room.CustomProperties["Privacy"];
             var hostId = Convert.ToUInt64((string)room.CustomProperties["OwnerSteamId"]);
 
-            if (playerCount >= maxPlayers || status != "Lobby" || privacy != Privacy.Public) continue;
+            if (playerCount >= maxPlayers || status != "Lobby" || privacy == Privacy.Private) continue;
 
             if (gameMode == GameMode.Hardcore && !DataManager.Instance.VerifyMainPathComplete(Realm.Punsylvania)) continue;
 
@@ -274,7 +274,11 @@ public class RoomListManager : Photon.PunBehaviour
         LevelProperties level = DataManager.Instance.LevelProperties;
         var roomInformation = PhotonNetwork.GetRoomList().FirstOrDefault(r => r.Name == roomName);
 
-        if (roomInformation == null) return false;
+        if (roomInformation == null)
+        {
+            MenuManager.Instance.ToggleWaitingScreen(LocalizationText.GetText("lblJoiningRoom") + roomName, false);
+            return false;
+        }
 
         Realm realm = (Realm)roomInformation.CustomProperties["RealmName"];
         GameMode mode = (GameMode)roomInformation.CustomProperties["GameMode"];
@@ -386,7 +390,7 @@ public class RoomListManager : Photon.PunBehaviour
             var privacy = (Privacy)room.CustomProperties["Privacy"];
             var hostId = Convert.ToUInt64((string)room.CustomProperties["OwnerSteamId"]);
 
-            if (playerCount >= maxPlayers || status != "Lobby" || privacy != Privacy.Public) continue;
+            if (playerCount >= maxPlayers || status != "Lobby" || privacy == Privacy.Private) continue;
 
             if (gameMode == GameMode.Hardcore && !DataManager.Instance.VerifyMainPathComplete(Realm.Punsylvania)) continue;
 
