@@ -408,7 +408,8 @@ public class RoomLobby : PunBehaviour
 
         yield return new WaitForSeconds(1);
 
-        StartGame();
+        if (PhotonNetwork.isMasterClient)
+            StartGame();
     }
 
     [PunRPC]
