@@ -170,7 +170,7 @@ public class SpawnManager : MonoBehaviour
 
         var player = PhotonNetwork.Instantiate(prefabName, spawnHolder.GetChild(slotIndex).position, Quaternion.identity, 0);
         var characterId = slotIndex > 0 ? 13 : 10;
-        var color = new Color(0, 125, 255);
+        var color = new Color(0f, 125f / 255f, 1f);
         _photonView.RPC("OnPlayerSpawned", PhotonTargets.AllBufferedViaServer, player.GetComponent<PlayerBase>().PlayerViewId, slotIndex, characterId, shortNickName, color.r, color.g, color.b);
 
         LevelMenuManager.Instance.MyPhotonPlayer = player.GetComponent<PlayerBase>();
