@@ -290,15 +290,15 @@ public class StatisticsPlayers : MonoBehaviour
 			if (num + num2 + num3 > 100)
 			{
 				int num5 = num + num2 + num3 - 100;
-				if (num > num2 && num > num3)
+				if (num >= num2 && num >= num3)
 				{
 					num -= num5;
 				}
-				if (num2 > num && num2 > num3)
+				else if (num2 > num && num2 >= num3)
 				{
 					num2 -= num5;
 				}
-				if (num3 > num && num3 > num2)
+				else if (num3 > num && num3 > num2)
 				{
 					num3 -= num5;
 				}
@@ -306,15 +306,15 @@ public class StatisticsPlayers : MonoBehaviour
 			if (num + num2 + num3 < 100)
 			{
 				int num6 = 100 - (num + num2 + num3);
-				if (num > num2 && num > num3)
+				if (num >= num2 && num >= num3)
 				{
 					num += num6;
 				}
-				if (num2 > num && num2 > num3)
+				else if (num2 > num && num2 >= num3)
 				{
 					num2 += num6;
 				}
-				if (num3 > num && num3 > num2)
+				else if (num3 > num && num3 > num2)
 				{
 					num3 += num6;
 				}
@@ -324,15 +324,15 @@ public class StatisticsPlayers : MonoBehaviour
 				if (num4 + num + num2 + num3 > 100)
 				{
 					int num7 = num + num2 + num3 + num4 - 100;
-					if (num > num2 && num > num3)
+					if (num >= num2 && num >= num3)
 					{
 						num -= num7;
 					}
-					if (num2 > num && num2 > num3)
+					else if (num2 > num && num2 >= num3)
 					{
 						num2 -= num7;
 					}
-					if (num3 > num && num3 > num2)
+					else if (num3 > num && num3 > num2)
 					{
 						num3 -= num7;
 					}
@@ -340,15 +340,15 @@ public class StatisticsPlayers : MonoBehaviour
 				if (num4 + num + num2 + num3 < 100)
 				{
 					int num8 = 100 - (num + num2 + num3 + num4);
-					if (num > num2 && num > num3)
+					if (num >= num2 && num >= num3)
 					{
 						num += num8;
 					}
-					if (num2 > num && num2 > num3)
+					else if (num2 > num && num2 >= num3)
 					{
 						num2 += num8;
 					}
-					if (num3 > num && num3 > num2)
+					else if (num3 > num && num3 > num2)
 					{
 						num3 += num8;
 					}
@@ -438,7 +438,7 @@ public class StatisticsPlayers : MonoBehaviour
 				int braziersUnlit = stats.BraziersUnlit;
 				SpawnData(_braziersUnLit, tab, braziersUnlit, "x" + braziersUnlit, SupportTRMechanict01);
 			}
-			if (SceneDetails.HasSpecialMechanic)
+			if (SceneDetails.HasSpecialist)
 			{
 				int braziersUnlitByWitch = stats.BraziersUnlitByWitch;
 				SpawnData(_braziersUnLitByWitch, tab, braziersUnlitByWitch, "x" + braziersUnlitByWitch, SupportTRSpecialist01);
