@@ -93,10 +93,13 @@ public class SteamLobbyManager : PunBehaviour
 
     void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        _lobbyCreatedCallback = Steamworks.Callback<LobbyCreated_t>.Create(OnLobbyCreated);
-        _lobbyJoinRequestCallback = Steamworks.Callback<GameLobbyJoinRequested_t>.Create(OnLobbyJoinRequest);
-        _lobbyJoinedCallback = Steamworks.Callback<LobbyEnter_t>.Create(OnLobbyJoined);
-        _inviteToLobbyCallback = Steamworks.Callback<LobbyInvite_t>.Create(OnInvitedUserToLobby);
+        if (_lobbyCreatedCallback == null)
+        {
+            _lobbyCreatedCallback = Steamworks.Callback<LobbyCreated_t>.Create(OnLobbyCreated);
+            _lobbyJoinRequestCallback = Steamworks.Callback<GameLobbyJoinRequested_t>.Create(OnLobbyJoinRequest);
+            _lobbyJoinedCallback = Steamworks.Callback<LobbyEnter_t>.Create(OnLobbyJoined);
+            _inviteToLobbyCallback = Steamworks.Callback<LobbyInvite_t>.Create(OnInvitedUserToLobby);
+        }
 
         if (SceneHelper.GetCurrentScene() != "SCN_Main Menu")
             return;
@@ -117,9 +120,9 @@ public class SteamLobbyManager : PunBehaviour
 
         ulong lobbyId = 0L;
 
-        foreach (string arg in arguments)
+        for (int i = 0; i < arguments.Length - 1; i++)
         {
-            if (ulong.TryParse(arg, out lobbyId))
+            if (arguments[i] == "+connect_lobby" && ulong.TryParse(arguments[i + 1], out lobbyId))
                 break;
         }
 
