@@ -213,7 +213,7 @@ public class Swordsman : Enemy
     [PunRPC]
     public override void HoneyNerf(float atkSpeedPercentage, float moveSpeedPercentage)
     {
-        base.HoneyNerf(atkSpeedPercentage, moveSpeed);
+        base.HoneyNerf(atkSpeedPercentage, moveSpeedPercentage);
 
         NerfedAttackSpeed(atkSpeedPercentage);
         NerfedMoveSpeed(moveSpeedPercentage);
