@@ -106,5 +106,6 @@ public class TabToggle : Toggle
         // enabled again.
         bActivated = false;
         highlightImage.gameObject.SetActive(false);
+        base.OnDisable();
     }
 }
