@@ -11,7 +11,8 @@ public class TipsController : MonoBehaviour {
     private void OnEnable()
     {
         int rand = Random.Range(0, Tips.Count);
-        TextUI.text = Tips[rand];
+        TextLanguage.LanguageKey = Tips[rand];
+        TextLanguage.ChangeText();
     }
 
     // Use this for initialization
