@@ -794,6 +794,8 @@ public class TrojanTurkey : Enemy
     public void OnHealthLost()
     {
         AudioManager.Instance.PlayEvent("TrojanTurkey_Hit", gameObject);
+        if (currentHP <= 0)
+            return;
         currentHP -= 1;
         lifeBars[currentHP].DOFillAmount(0.0f, 0.5f);
         if (currentHP == 4)

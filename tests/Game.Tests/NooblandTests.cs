@@ -364,6 +364,9 @@ namespace Game.Tests
                 Assert.False(ball.GetComponent<Collider2D>().enabled);
                 if (hp == 4) Assert.Equal(1, turkey.Difficulty);
             }
+            Bullet<CannonBallBullet>(turkey.transform.position);
+            Frames(2);
+            Assert.Equal(0, turkey.currentHP);
             Assert.Equal(2, turkey.Difficulty);
             Assert.Equal(5f, Mathf.Abs(turkey.moveSpeed));
             Assert.True(turkey.IsDead);
