@@ -290,7 +290,7 @@ public class TutorialBalloon : MonoBehaviour
                 DisableAllInteractables();
                 waterBalloonAnimation.SetActive(false);
                 yield return new WaitForSeconds(1f);
-                _tutorialPopup.ToggleTutorialPopupOn(ghostMessages[_messagesIndex].messageList);
+                _tutorialPopup.ToggleTutorialPopupOn(ghostMessages[messageIndex].messageList);
                 _tutorialPopup.ChangeRectTransform(-9f, 50f, 180f, 65f);
                 _tutorialPopup.action = EnableCannons;
                 _tutorialPopup.ignoreToggles = false;
