@@ -395,7 +395,6 @@ public class UIManager : Photon.PunBehaviour
         if (slotCount == 1)
         {
             cheerSlot.Add(playerCheerSlots[1].gameObject);
-            cheerSlot.Add(playerCheerSlots[2].gameObject);
         }
 
         // Toggle the slots in the UI list
