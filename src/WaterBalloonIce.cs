@@ -81,8 +81,10 @@ public class WaterBalloonIce : MonoBehaviour
 
         for (int i = 0; i < enemiesAffected.Count; i++)
         {
-            if (enemiesAffected[i] != null)
+            if (enemiesAffected[i] != null && PhotonNetwork.connectionState == ConnectionState.Disconnected)
                 enemiesAffected[i].NerfedMoveSpeed(500);
+            else if (enemiesAffected[i] != null)
+                enemiesAffected[i].MasterClientNerfMoveSpeed(500);
         }
         for (int i = 0; i < frozenEnemies.Count; i++)
         {
@@ -118,7 +120,8 @@ public class WaterBalloonIce : MonoBehaviour
     {
         if (other.GetComponent<Enemy>())
         {
-            UnbuffEnemy(other);
+            if (enemiesAffected.Contains(other.GetComponent<Enemy>()))
+                UnbuffEnemy(other);
         }
     }
 }
