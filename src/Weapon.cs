@@ -237,7 +237,8 @@ public class Weapon : InteractableObject
                     Reload();
                 break;
             case CannonStatesOldEnum.ready:
-                FireOnline();
+                if (PhotonNetwork.isMasterClient)
+                    FireOnline();
                 break;
             default:
                 break;
@@ -327,6 +328,14 @@ public class Weapon : InteractableObject
 
         showTrajectory = false;
         reloadIcon.SetActive(true);
+        LastFiredBullet = bullet.itemId;
+
+        if (bullet.cannonDirtyParticle != null)
+        {
+            GameObject tempDirtyParticle = Instantiate(bullet.cannonDirtyParticle, transform.position, transform.rotation, this.transform);
+            dirtyCannonParticle = tempDirtyParticle;
+        }
+
         Spr.sprite = bullet.cannonDirtySprite;
 
         GameObject gb = PUN_PhotonObjectFinder.FindView(bulletId).gameObject;
@@ -350,6 +359,9 @@ public class Weapon : InteractableObject
         bulletIconBG.gameObject.SetActive(false);
         blackPowderIconBG.gameObject.SetActive(false);
 
+        bulletIconBG.sprite = hudFrameNormalSprite;
+        blackPowderIconBG.sprite = hudFrameNormalSprite;
+
         CannonStateOldEnum = CannonStatesOldEnum.dirty;
     }
 
@@ -363,7 +375,7 @@ public class Weapon : InteractableObject
         reloadIcon.SetActive(true);
         if (bullet.GetType() == typeof(CannonBallBullet))
             EndScreenAnalytics.Instance.AddCannonBall($"{transform.parent.name}");
-        else
+        else if (bullet.itemId == ItemID.Honeyflask)
             EndScreenAnalytics.Instance.AddHoneyFlask($"{transform.parent.name}");
         
         GameObject gb = Instantiate(bullet.gameObject, muzzle.position, transform.rotation);
