@@ -352,8 +352,11 @@ public class Workshop : Workstation
             interactions.transform.SetParent(null);
             Debug.LogError("player is kinematic");
         }
-        interactions.PlayerController.EnableMovement();
-        interactions.CanDrop = true;
+        if (interactions != null)
+        {
+            interactions.PlayerController.EnableMovement();
+            interactions.CanDrop = true;
+        }
         
         PlayerId = null;
         _player = null;
