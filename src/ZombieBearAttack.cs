@@ -146,7 +146,6 @@ public class ZombieBearAttack : MonoBehaviour
 
         projectile.transform.DOMoveX(arrowEndPos.x, 0.5f).SetEase(Ease.OutSine).OnComplete(OnProjectileHit);
         projectile.transform.DOMoveY(arrowEndPos.y - 0.3f, 0.45f).SetEase(Ease.Linear);
-        projectile.transform.DORotate(new Vector3(0, 0, -720), 0.45f, RotateMode.FastBeyond360).SetEase(Ease.Linear);
         AudioManager.Instance.PlayEvent("Teddy_Bear_Bipedal_Attack", gameObject);
 
         if (_bear.Sprite.flipX == false)
