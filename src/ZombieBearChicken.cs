@@ -239,6 +239,8 @@ public class ZombieBearChicken : MonoBehaviour {
 	public void InterruptLift() {
 		if (_liftCoroutine != null) {
 			StopCoroutine(_liftCoroutine);
+			_liftCoroutine = null;
+			HasStartedLiftingChicken = false;
 			_bear.Anim.SetBool("isLiftingChicken", false);
 		}
 	}
@@ -298,7 +300,7 @@ public class ZombieBearChicken : MonoBehaviour {
 			if (PhotonNetwork.connectionState == ConnectionState.Disconnected) {
 				StartCoroutine(ChickenDamageCoroutine(0.2f));
 			} else if (PhotonNetwork.isMasterClient) {
-				_bear.PhotonView.RPC("ChickenDamageCoroutine", PhotonTargets.All, _bipedalFootstepsInterval);
+				_bear.PhotonView.RPC("ChickenDamageCoroutine", PhotonTargets.All, 0.2f);
 			}
 		} else {
 			_bipedalEatingTimer += Time.deltaTime;
