@@ -72,7 +72,7 @@ public class ZombieBearDig : MonoBehaviour {
 
 	public void StartBipedalClimbing() {
 		if (_state.CurrentBipedalState != BipedalStates.Climbing) return;
-		if (HasStartedDigging) return;
+		if (HasStartedClimbing) return;
 
 		StartCoroutine(BipedalClimbCoroutine());
 	}
