@@ -325,6 +325,7 @@ public class ZombieBearSpawn : MonoBehaviour
     {
         var currentGate = _bear.Movement.CurrentGate == _bear.Movement.rightGate;
         var wave = GetWave(GetCurrentDifficulty());
+        AddEnemyToHit(wave[0] + wave[1] + wave[2] + wave[3]);
 
         if (wave[0] > 0)
         {
