@@ -94,7 +94,8 @@ public class ZombieBearStateManager : MonoBehaviour
     [PunRPC]
     public void OnModeChanged(int modeIndex)
     {   
-        AudioManager.Instance.PlayEvent("Teddy_Bear_Bipedal_Transform", this.gameObject);
+        if (HasStarted)
+            AudioManager.Instance.PlayEvent("Teddy_Bear_Bipedal_Transform", this.gameObject);
         var mode = (ZombieBearMode) modeIndex;
         CurrentMode = mode;
         ActivateBearModeColliders();
