@@ -244,7 +244,7 @@ public class Enemy : MonoBehaviour {
             d.transform.DOLocalMoveY(Tr.position.y + 0.5f, 0.15f).SetDelay(0.7f).SetEase(Ease.OutQuad);
             d.transform.DOLocalMoveY(origY - .2f, .15f).SetDelay(0.85f).SetEase(Ease.InQuad);
 
-            d.GetComponent<SpriteRenderer>().DOFade(0f, 1f).SetDelay(2f);
+            d.GetComponent<SpriteRenderer>().DOFade(0f, 1f).SetDelay(2f).OnComplete(() => Destroy(d));
             d.GetComponent<SpriteRenderer>().sortingLayerName = "Castle";
             d.GetComponent<SpriteRenderer>().sortingOrder = -50;
 

@@ -380,7 +380,7 @@ public class IceWitch : EnemyTrollmeria {
 			copy.transform.DOLocalMoveY (deathYpos - 0.2f, 0.35f).SetEase (Ease.InCubic).SetDelay(0.35f);
 			copy.transform.DOLocalMoveY (Tr.position.y + 0.5f, 0.15f).SetEase(Ease.OutCubic).SetDelay(0.7f);
 			copy.transform.DOLocalMoveY (deathYpos - 0.2f, 0.15f).SetEase(Ease.InCubic).SetDelay(0.85f);
-			copy.GetComponent<SpriteRenderer>().DOFade (0f, 1f).SetDelay(2f);
+			copy.GetComponent<SpriteRenderer>().DOFade (0f, 1f).SetDelay(2f).OnComplete(() => Destroy(copy));
 			copy.GetComponent<SpriteRenderer>().sortingLayerName = "Castle";
 			copy.GetComponent<SpriteRenderer>().sortingOrder = -50;
 			if (debrisRandomDirection == 0) {
