@@ -53,7 +53,7 @@ namespace Game.Tests
             Frames();
         }
 
-        // ---- 13. Statistics: the panel's tabs and the achievement stats ----
+        // ---- Statistics: the panel's tabs and the achievement stats ----
 
         private StatisticsPlayers panel;
 
@@ -177,7 +177,7 @@ namespace Game.Tests
             Assert.Equal(2, stats.KrampusPlayers);
         }
 
-        // ---- 16. Legacy Weapon cannon ----
+        // ---- Legacy Weapon cannon ----
 
         private Weapon weapon;
         private EndScreenAnalytics analytics;

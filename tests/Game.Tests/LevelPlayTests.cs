@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Playing a level (issue 11, jobs 1 to 8), on a level scene built from the objects each job touches.</summary>
+    /// <summary>Playing a level, on a level scene built from the objects each case touches.</summary>
     public class LevelPlayTests : World
     {
         private const int Ground = 12;
@@ -229,7 +229,7 @@ namespace Game.Tests
             Frames();
         }
 
-        // ---- 1. Level start ----
+        // ---- Level start ----
 
         [Fact]
         public void LevelLoadSpawnsTheSelectedCharactersAndSetsCastleHealthByPlayerCount()
@@ -265,7 +265,7 @@ namespace Game.Tests
             Assert.False(Player(1).PlayerInput.isDisabled);
         }
 
-        // ---- 2. Player control ----
+        // ---- Player control ----
 
         [Fact]
         public void KeyboardAndPadRunAndJumpTheirOwnCharacters()
@@ -336,7 +336,7 @@ namespace Game.Tests
             Assert.Equal(5f, Player(0).Rigidbody.velocity.x);
         }
 
-        /// <summary>Issue 19: a key button of the settings, confirmed, awaits a key; Escape cancels.</summary>
+        /// <summary>A key button of the settings, confirmed, awaits a key; Escape cancels.</summary>
         [Fact]
         public void JumpReboundInTheSettingsJumpsAfterARestart()
         {
@@ -368,7 +368,7 @@ namespace Game.Tests
             Assert.Equal(8f, Player(0).Rigidbody.velocity.y);
         }
 
-        // ---- 3. Carry ----
+        // ---- Carry ----
 
         [Fact]
         public void TheNearestStorageFillsTheHandsAndTheItemIsDroppedOrThrown()
@@ -441,7 +441,7 @@ namespace Game.Tests
             Assert.Equal(1, Player(0).PlayerStatistics.PlayerActions.SpawnedWaterballoons);
         }
 
-        // ---- 4. Crafting ----
+        // ---- Crafting ----
 
         [Fact]
         public void TheFurnaceMeltsOreThatTheWorkshopCastsIntoACannonball()
@@ -516,7 +516,7 @@ namespace Game.Tests
             Assert.False(workshop.IsDisabled || powder.IsDisabled || powder.isUpgradeSlowed || ice.freezingSpr.enabled);
         }
 
-        // ---- 5. Cannon ----
+        // ---- Cannon ----
 
         [Fact]
         public void ACannonLoadedWithPowderAndABallFiresAtItsAreaAndIsCleanedBack()
@@ -599,7 +599,7 @@ namespace Game.Tests
             Assert.True(shot == null); // destroyed 3 s after its hit
         }
 
-        // ---- 6. Bullets ----
+        // ---- Bullets ----
 
         [Fact]
         public void ACannonballDamagesEveryEnemyInItsArea()
@@ -685,7 +685,7 @@ namespace Game.Tests
             Assert.Equal(30f, roasted.health); // two players
         }
 
-        // ---- 7. Item spawner ----
+        // ---- Item spawner ----
 
         [Fact]
         public void TheSpawnerDropsTheRealmsItemsForThePlayerCountOnItsTimerAndChickensWalk()
@@ -720,7 +720,7 @@ namespace Game.Tests
             Assert.Equal(2, Object.FindObjectsOfType<EggIten>().Length);
         }
 
-        // ---- 8. Waves ----
+        // ---- Waves ----
 
         [Theory]
         [InlineData("NB_01_ST_L1")]

@@ -18,7 +18,7 @@ namespace Game.Tests
 
         private static LevelData[] Saved(Realm realm, GameMode mode = GameMode.Normal) => new FileManager().LoadData(realm, mode);
 
-        // Job 5: game mode -> level select.
+        // Game mode -> level select.
 
         private CustomButton normal, hardcore;
         private SceneLoader loader;
@@ -108,7 +108,7 @@ namespace Game.Tests
             Assert.True(Prefs.Instance.FirstTutorialSeen);
         }
 
-        // Job 6: level progress.
+        // Level progress.
 
         /// <summary>Wins the level as a level scene does: a level object listens to levelCompleteEvent.</summary>
         private void Win(string scene, Realm realm, int index)

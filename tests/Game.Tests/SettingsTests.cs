@@ -58,7 +58,7 @@ namespace Game.Tests
             Frames();
         }
 
-        // Job 2: settings.
+        // Settings.
 
         private SettingsManager settings;
         private Text label;
@@ -202,7 +202,7 @@ namespace Game.Tests
             Assert.Equal(new[] { false, false, true }, Shown());
         }
 
-        // Job 3: volume.
+        // Volume.
 
         private Slider BuildVolume(float valueAmount)
         {
@@ -302,7 +302,7 @@ namespace Game.Tests
             Assert.True(levelMenus.CanNavigate);
         }
 
-        // Job 4: resolution.
+        // Resolution.
 
         private Dropdown BuildResolution()
         {
