@@ -138,9 +138,9 @@ public class StatisticsPlayers : MonoBehaviour
 	private void Start()
 	{
 		AchievControl = GameManager.Instance.GetComponent<AchievementController>();
-		List<PlayerStatistics> list = (from p in GameManager.Instance.players
+		List<PlayerStatistics> playerStatistics = (from p in GameManager.Instance.players
 			select p.GetComponent<PlayerStatistics>()).ToList();
-		List<PlayerActions> list2 = (from p in GameManager.Instance.players
+		List<PlayerActions> playerActions = (from p in GameManager.Instance.players
 			select p.GetComponent<PlayerStatistics>().PlayerActions).ToList();
 		LevelStatistics levelStatistics = UnityEngine.Object.FindObjectOfType<LevelStatistics>();
 		CurrentRealm = SceneHelper.GetCurrentRealm();
@@ -163,11 +163,11 @@ public class StatisticsPlayers : MonoBehaviour
 		SupportPSSpecialist01 = LocalizationText.GetText(SupportPSSpecialist01);
 		SupportPSBear01 = LocalizationText.GetText(SupportPSBear01);
 		SupportPSBear02 = LocalizationText.GetText(SupportPSBear02);
-		GetArtilleryStatistics(list);
-		GetCraftingStatistics(list2);
+		GetArtilleryStatistics(playerStatistics);
+		GetCraftingStatistics(playerActions);
 		GetEnemyStatistics(levelStatistics);
 		GetSpecialStatistics(levelStatistics);
-		GetKillsStatistics(list);
+		GetKillsStatistics(playerStatistics);
 		UnityEngine.Object.FindObjectOfType<UIManager>().CheckLateCharacterUnlock();
 	}
 
@@ -187,36 +187,36 @@ public class StatisticsPlayers : MonoBehaviour
 		PlayerActions actions3 = GetActions(2, playerActions);
 		PlayerActions actions4 = GetActions(3, playerActions);
 		AnalyticsTab tab = AnalyticsTab.CRAFTING;
-		int num = Sum(actions.CraftedPowders, actions2.CraftedPowders, actions3.CraftedPowders, actions4.CraftedPowders);
-		SpawnData(_craftedPowder, tab, num, "x" + num, SupportTextCraft);
-		int num2 = Sum(actions.CraftedCannonballs, actions2.CraftedCannonballs, actions3.CraftedCannonballs, actions4.CraftedCannonballs);
-		SpawnData(_craftedCannonball, tab, num2, "x" + num2, SupportTextCraft);
-		AchievControl.StoreStat(StatsConstants.CRAFTED_CANNONBALLS.ToString(), num2);
-		AchievControl.StoreStat(StatsConstants.CRAFTED_BLACKPOWDER.ToString(), num);
+		int craftedPowders = Sum(actions.CraftedPowders, actions2.CraftedPowders, actions3.CraftedPowders, actions4.CraftedPowders);
+		SpawnData(_craftedPowder, tab, craftedPowders, "x" + craftedPowders, SupportTextCraft);
+		int craftedCannonballs = Sum(actions.CraftedCannonballs, actions2.CraftedCannonballs, actions3.CraftedCannonballs, actions4.CraftedCannonballs);
+		SpawnData(_craftedCannonball, tab, craftedCannonballs, "x" + craftedCannonballs, SupportTextCraft);
+		AchievControl.StoreStat(StatsConstants.CRAFTED_CANNONBALLS.ToString(), craftedCannonballs);
+		AchievControl.StoreStat(StatsConstants.CRAFTED_BLACKPOWDER.ToString(), craftedPowders);
 		switch (CurrentRealm)
 		{
 		case Realm.Noobland:
 			if (SceneDetails.HasSpecialBullet)
 			{
-				int val3 = Sum(actions.MeltedHoneyCombs, actions2.MeltedHoneyCombs, actions3.MeltedHoneyCombs, actions4.MeltedHoneyCombs);
-				SpawnData(_craftedHoney, tab, val3, "x" + val3, SupportTextCraft);
-				AchievControl.StoreStat(StatsConstants.CRAFTED_HONEYFLASK.ToString(), val3);
+				int craftedHoneyFlasks = Sum(actions.MeltedHoneyCombs, actions2.MeltedHoneyCombs, actions3.MeltedHoneyCombs, actions4.MeltedHoneyCombs);
+				SpawnData(_craftedHoney, tab, craftedHoneyFlasks, "x" + craftedHoneyFlasks, SupportTextCraft);
+				AchievControl.StoreStat(StatsConstants.CRAFTED_HONEYFLASK.ToString(), craftedHoneyFlasks);
 			}
 			break;
 		case Realm.Trollmeria:
 			if (SceneDetails.HasSpecialBullet)
 			{
-				int val4 = Sum(actions.SpawnedWaterballoons, actions2.SpawnedWaterballoons, actions3.SpawnedWaterballoons, actions4.SpawnedWaterballoons);
-				SpawnData(_craftedWaterBallon, tab, val4, "x" + val4, SupportTextCraft);
-				AchievControl.StoreStat(StatsConstants.CRAFTED_WATERBALLOON.ToString(), val4);
+				int craftedWaterBalloons = Sum(actions.SpawnedWaterballoons, actions2.SpawnedWaterballoons, actions3.SpawnedWaterballoons, actions4.SpawnedWaterballoons);
+				SpawnData(_craftedWaterBallon, tab, craftedWaterBalloons, "x" + craftedWaterBalloons, SupportTextCraft);
+				AchievControl.StoreStat(StatsConstants.CRAFTED_WATERBALLOON.ToString(), craftedWaterBalloons);
 			}
 			break;
 		case Realm.Punsylvania:
 			if (SceneDetails.HasSpecialBullet)
 			{
-				int val5 = Sum(actions.CraftedChickens, actions2.CraftedChickens, actions3.CraftedChickens, actions4.CraftedChickens);
-				SpawnData(_craftedChicken, tab, val5, "x" + val5, SupportTextCraft);
-				AchievControl.StoreStat(StatsConstants.CRAFTED_CHICKEN.ToString(), val5);
+				int craftedChickens = Sum(actions.CraftedChickens, actions2.CraftedChickens, actions3.CraftedChickens, actions4.CraftedChickens);
+				SpawnData(_craftedChicken, tab, craftedChickens, "x" + craftedChickens, SupportTextCraft);
+				AchievControl.StoreStat(StatsConstants.CRAFTED_CHICKEN.ToString(), craftedChickens);
 			}
 			break;
 		}
@@ -228,9 +228,7 @@ public class StatisticsPlayers : MonoBehaviour
 		{
 			return playerStatistics[index];
 		}
-		GameObject gameObject = new GameObject("NullStatistics");
-		PlayerStatistics result = gameObject.AddComponent<PlayerStatistics>();
-		return result;
+		return new GameObject("NullStatistics").AddComponent<PlayerStatistics>();
 	}
 
 	public void GetArtilleryStatistics(List<PlayerStatistics> playerStatistics)
@@ -241,29 +239,29 @@ public class StatisticsPlayers : MonoBehaviour
 		PlayerStatistics statistics4 = GetStatistics(3, playerStatistics);
 		AnalyticsTab tab = AnalyticsTab.ARTILLERY;
 		StatisticsSceneDetails statisticsSceneDetails = UnityEngine.Object.FindObjectOfType<StatisticsSceneDetails>();
-		int num = Sum(statistics.PlayerActions.CannonballShot, statistics2.PlayerActions.CannonballShot, statistics3.PlayerActions.CannonballShot, statistics4.PlayerActions.CannonballShot);
-		SpawnData(_cannonballsShot, tab, num, "x" + num, SupportTextShot);
+		int cannonballsShot = Sum(statistics.PlayerActions.CannonballShot, statistics2.PlayerActions.CannonballShot, statistics3.PlayerActions.CannonballShot, statistics4.PlayerActions.CannonballShot);
+		SpawnData(_cannonballsShot, tab, cannonballsShot, "x" + cannonballsShot, SupportTextShot);
 		switch (CurrentRealm)
 		{
 		case Realm.Noobland:
 			if (statisticsSceneDetails.HasSpecialBullet)
 			{
-				int val2 = Sum(statistics.PlayerActions.HoneyflasksShot, statistics2.PlayerActions.HoneyflasksShot, statistics3.PlayerActions.HoneyflasksShot, statistics4.PlayerActions.HoneyflasksShot);
-				SpawnData(_honeyFlasksShot, tab, val2, "x" + val2, SupportTextShot);
+				int honeyFlasksShot = Sum(statistics.PlayerActions.HoneyflasksShot, statistics2.PlayerActions.HoneyflasksShot, statistics3.PlayerActions.HoneyflasksShot, statistics4.PlayerActions.HoneyflasksShot);
+				SpawnData(_honeyFlasksShot, tab, honeyFlasksShot, "x" + honeyFlasksShot, SupportTextShot);
 			}
 			break;
 		case Realm.Trollmeria:
 			if (statisticsSceneDetails.HasSpecialBullet)
 			{
-				int val3 = Sum(statistics.PlayerActions.WaterballoonsShot, statistics2.PlayerActions.WaterballoonsShot, statistics3.PlayerActions.WaterballoonsShot, statistics4.PlayerActions.WaterballoonsShot);
-				SpawnData(_waterBallonsShot, tab, val3, "x" + val3, SupportTextShot);
+				int waterBalloonsShot = Sum(statistics.PlayerActions.WaterballoonsShot, statistics2.PlayerActions.WaterballoonsShot, statistics3.PlayerActions.WaterballoonsShot, statistics4.PlayerActions.WaterballoonsShot);
+				SpawnData(_waterBallonsShot, tab, waterBalloonsShot, "x" + waterBalloonsShot, SupportTextShot);
 			}
 			break;
 		case Realm.Punsylvania:
 			if (statisticsSceneDetails.HasSpecialBullet)
 			{
-				int val4 = Sum(statistics.PlayerActions.ChickensShot, statistics2.PlayerActions.ChickensShot, statistics3.PlayerActions.ChickensShot, statistics4.PlayerActions.ChickensShot);
-				SpawnData(_chickenShot, tab, val4, "x" + val4, SupportTextShot);
+				int chickensShot = Sum(statistics.PlayerActions.ChickensShot, statistics2.PlayerActions.ChickensShot, statistics3.PlayerActions.ChickensShot, statistics4.PlayerActions.ChickensShot);
+				SpawnData(_chickenShot, tab, chickensShot, "x" + chickensShot, SupportTextShot);
 			}
 			break;
 		}
@@ -273,133 +271,130 @@ public class StatisticsPlayers : MonoBehaviour
 	{
 		AnalyticsTab tab = AnalyticsTab.ENEMIES;
 		float castleHealth = UnityEngine.Object.FindObjectOfType<LevelManager>().GetCastleHealth();
-		float percentageDamage = stats.DamageBySwordsman * 100f / castleHealth;
-		float percentageDamage2 = stats.DamageByRanged * 100f / castleHealth;
-		float percentageDamage3 = stats.DamageByMiniBoss * 100f / castleHealth;
-		int num = Mathf.FloorToInt(percentageDamage);
-		int num2 = Mathf.FloorToInt(percentageDamage2);
-		int num3 = Mathf.FloorToInt(percentageDamage3);
+		float meleePercentage = stats.DamageBySwordsman * 100f / castleHealth;
+		float rangedPercentage = stats.DamageByRanged * 100f / castleHealth;
+		float miniBossPercentage = stats.DamageByMiniBoss * 100f / castleHealth;
+		int meleeShare = Mathf.FloorToInt(meleePercentage);
+		int rangedShare = Mathf.FloorToInt(rangedPercentage);
+		int miniBossShare = Mathf.FloorToInt(miniBossPercentage);
 		if (UIManager.Instance.isGameOver)
 		{
-			int num4 = 0;
+			int bearShare = 0;
 			if (SceneDetails.HasBoss && CurrentRealm == Realm.Punsylvania)
 			{
-				float percentageDamage4 = stats.BearDamage * 100f / castleHealth;
-				num4 = Mathf.FloorToInt(percentageDamage4);
+				float bearPercentage = stats.BearDamage * 100f / castleHealth;
+				bearShare = Mathf.FloorToInt(bearPercentage);
 			}
-			if (num + num2 + num3 > 100)
+			if (meleeShare + rangedShare + miniBossShare > 100)
 			{
-				int num5 = num + num2 + num3 - 100;
-				if (num >= num2 && num >= num3)
+				int excess = meleeShare + rangedShare + miniBossShare - 100;
+				if (meleeShare >= rangedShare && meleeShare >= miniBossShare)
 				{
-					num -= num5;
+					meleeShare -= excess;
 				}
-				else if (num2 > num && num2 >= num3)
+				else if (rangedShare > meleeShare && rangedShare >= miniBossShare)
 				{
-					num2 -= num5;
+					rangedShare -= excess;
 				}
-				else if (num3 > num && num3 > num2)
+				else if (miniBossShare > meleeShare && miniBossShare > rangedShare)
 				{
-					num3 -= num5;
+					miniBossShare -= excess;
 				}
 			}
-			if (num + num2 + num3 < 100)
+			if (meleeShare + rangedShare + miniBossShare < 100)
 			{
-				int num6 = 100 - (num + num2 + num3);
-				if (num >= num2 && num >= num3)
+				int shortfall = 100 - (meleeShare + rangedShare + miniBossShare);
+				if (meleeShare >= rangedShare && meleeShare >= miniBossShare)
 				{
-					num += num6;
+					meleeShare += shortfall;
 				}
-				else if (num2 > num && num2 >= num3)
+				else if (rangedShare > meleeShare && rangedShare >= miniBossShare)
 				{
-					num2 += num6;
+					rangedShare += shortfall;
 				}
-				else if (num3 > num && num3 > num2)
+				else if (miniBossShare > meleeShare && miniBossShare > rangedShare)
 				{
-					num3 += num6;
+					miniBossShare += shortfall;
 				}
 			}
 			if (SceneDetails.HasBoss && CurrentRealm == Realm.Punsylvania)
 			{
-				if (num4 + num + num2 + num3 > 100)
+				if (bearShare + meleeShare + rangedShare + miniBossShare > 100)
 				{
-					int num7 = num + num2 + num3 + num4 - 100;
-					if (num >= num2 && num >= num3)
+					int excessWithBear = meleeShare + rangedShare + miniBossShare + bearShare - 100;
+					if (meleeShare >= rangedShare && meleeShare >= miniBossShare)
 					{
-						num -= num7;
+						meleeShare -= excessWithBear;
 					}
-					else if (num2 > num && num2 >= num3)
+					else if (rangedShare > meleeShare && rangedShare >= miniBossShare)
 					{
-						num2 -= num7;
+						rangedShare -= excessWithBear;
 					}
-					else if (num3 > num && num3 > num2)
+					else if (miniBossShare > meleeShare && miniBossShare > rangedShare)
 					{
-						num3 -= num7;
+						miniBossShare -= excessWithBear;
 					}
 				}
-				if (num4 + num + num2 + num3 < 100)
+				if (bearShare + meleeShare + rangedShare + miniBossShare < 100)
 				{
-					int num8 = 100 - (num + num2 + num3 + num4);
-					if (num >= num2 && num >= num3)
+					int shortfallWithBear = 100 - (meleeShare + rangedShare + miniBossShare + bearShare);
+					if (meleeShare >= rangedShare && meleeShare >= miniBossShare)
 					{
-						num += num8;
+						meleeShare += shortfallWithBear;
 					}
-					else if (num2 > num && num2 >= num3)
+					else if (rangedShare > meleeShare && rangedShare >= miniBossShare)
 					{
-						num2 += num8;
+						rangedShare += shortfallWithBear;
 					}
-					else if (num3 > num && num3 > num2)
+					else if (miniBossShare > meleeShare && miniBossShare > rangedShare)
 					{
-						num3 += num8;
+						miniBossShare += shortfallWithBear;
 					}
 				}
 			}
 		}
-		int num9 = num;
-		int num10 = num2;
-		int num11 = num3;
 		switch (CurrentRealm)
 		{
 		case Realm.Noobland:
 			if (SceneDetails.HasMelee)
 			{
-				SpawnData(_nooblandMelee, tab, num9, num9.ToString() + "%", SupportTextDamage);
+				SpawnData(_nooblandMelee, tab, meleeShare, meleeShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasRanged)
 			{
-				SpawnData(_nooblandRanged, tab, num10, num10.ToString() + "%", SupportTextDamage);
+				SpawnData(_nooblandRanged, tab, rangedShare, rangedShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasMiniBoss)
 			{
-				SpawnData(_nooblandMiniboss, tab, num11, num11.ToString() + "%", SupportTextDamage);
+				SpawnData(_nooblandMiniboss, tab, miniBossShare, miniBossShare.ToString() + "%", SupportTextDamage);
 			}
 			break;
 		case Realm.Trollmeria:
 			if (SceneDetails.HasMelee)
 			{
-				SpawnData(_trollmeriaMelee, tab, num9, num9.ToString() + "%", SupportTextDamage);
+				SpawnData(_trollmeriaMelee, tab, meleeShare, meleeShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasRanged)
 			{
-				SpawnData(_trollmeriaRanged, tab, num10, num10.ToString() + "%", SupportTextDamage);
+				SpawnData(_trollmeriaRanged, tab, rangedShare, rangedShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasMiniBoss)
 			{
-				SpawnData(_trollmeriaMiniboss, tab, num11, num11.ToString() + "%", SupportTextDamage);
+				SpawnData(_trollmeriaMiniboss, tab, miniBossShare, miniBossShare.ToString() + "%", SupportTextDamage);
 			}
 			break;
 		case Realm.Punsylvania:
 			if (SceneDetails.HasMelee)
 			{
-				SpawnData(_punsylvaniaMelee, tab, num9, num9.ToString() + "%", SupportTextDamage);
+				SpawnData(_punsylvaniaMelee, tab, meleeShare, meleeShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasRanged)
 			{
-				SpawnData(_punsylvaniaRanged, tab, num10, num10.ToString() + "%", SupportTextDamage);
+				SpawnData(_punsylvaniaRanged, tab, rangedShare, rangedShare.ToString() + "%", SupportTextDamage);
 			}
 			if (SceneDetails.HasMiniBoss)
 			{
-				SpawnData(_punsylvaniaMiniboss, tab, num11, num11.ToString() + "%", SupportTextDamage);
+				SpawnData(_punsylvaniaMiniboss, tab, miniBossShare, miniBossShare.ToString() + "%", SupportTextDamage);
 			}
 			break;
 		}
@@ -419,8 +414,8 @@ public class StatisticsPlayers : MonoBehaviour
 			}
 			if (SceneDetails.HasSpecialist)
 			{
-				int num = (int)stats.BannermanExtraDamage;
-				SpawnData(_nooblandBuff, tab, num, num + "%", SupportNBSpecialist02);
+				int bannermanExtraDamage = (int)stats.BannermanExtraDamage;
+				SpawnData(_nooblandBuff, tab, bannermanExtraDamage, bannermanExtraDamage + "%", SupportNBSpecialist02);
 			}
 			if (SceneDetails.HasBoss)
 			{
@@ -469,9 +464,9 @@ public class StatisticsPlayers : MonoBehaviour
 			if (SceneDetails.HasBoss)
 			{
 				float bearDamage = stats.BearDamage;
-				float num3 = bearDamage * 100f / castleHealth;
-				int num4 = (int)num3;
-				SpawnData(_bearDamage, tab, num4, num4 + "%", SupportTextDamage);
+				float bearDamagePercentage = bearDamage * 100f / castleHealth;
+				int bearDamageShare = (int)bearDamagePercentage;
+				SpawnData(_bearDamage, tab, bearDamageShare, bearDamageShare + "%", SupportTextDamage);
 				int bearEnemiesSpawnedHit = stats.BearEnemiesSpawnedHit;
 				SpawnData(_bearEnemiesHit, tab, bearEnemiesSpawnedHit, "x" + bearEnemiesSpawnedHit, SupportPSBear01);
 				int bearEnemiesSpawnedRoar = stats.BearEnemiesSpawnedRoar;
@@ -495,53 +490,53 @@ public class StatisticsPlayers : MonoBehaviour
 		{
 		case Realm.Noobland:
 		{
-			int num2 = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
-			UnityEngine.Debug.LogError("Swords Kills: " + num2);
-			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_MELEE.ToString(), num2);
-			int num3 = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
-			UnityEngine.Debug.LogError("Archer Kills: " + num3);
-			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_RANGED.ToString(), num3);
-			int num4 = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
-			UnityEngine.Debug.LogError("Specialist Kills: " + num4);
-			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_SPECIALIST.ToString(), num4);
-			int num5 = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
-			UnityEngine.Debug.LogError("Miniboss Kills: " + num5);
-			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_MINIBOSS.ToString(), num5);
-			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), num2 + num3 + num4 + num5);
+			int meleeKills = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
+			UnityEngine.Debug.LogError("Swords Kills: " + meleeKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_MELEE.ToString(), meleeKills);
+			int rangedKills = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
+			UnityEngine.Debug.LogError("Archer Kills: " + rangedKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_RANGED.ToString(), rangedKills);
+			int specialistKills = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
+			UnityEngine.Debug.LogError("Specialist Kills: " + specialistKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_SPECIALIST.ToString(), specialistKills);
+			int miniBossKills = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
+			UnityEngine.Debug.LogError("Miniboss Kills: " + miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_NOOBLAND_MINIBOSS.ToString(), miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), meleeKills + rangedKills + specialistKills + miniBossKills);
 			break;
 		}
 		case Realm.Trollmeria:
 		{
-			int num6 = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
-			UnityEngine.Debug.LogError("Swords Kills: " + num6);
-			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_MELEE.ToString(), num6);
-			int num7 = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
-			UnityEngine.Debug.LogError("Archer Kills: " + num7);
-			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_RANGED.ToString(), num7);
-			int num8 = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
-			UnityEngine.Debug.LogError("Specialist Kills: " + num8);
-			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_SPECIALIST.ToString(), num8);
-			int num9 = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
-			UnityEngine.Debug.LogError("Miniboss Kills: " + num9);
-			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_MINIBOSS.ToString(), num9);
-			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), num6 + num7 + num8 + num9);
+			int meleeKills = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
+			UnityEngine.Debug.LogError("Swords Kills: " + meleeKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_MELEE.ToString(), meleeKills);
+			int rangedKills = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
+			UnityEngine.Debug.LogError("Archer Kills: " + rangedKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_RANGED.ToString(), rangedKills);
+			int specialistKills = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
+			UnityEngine.Debug.LogError("Specialist Kills: " + specialistKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_SPECIALIST.ToString(), specialistKills);
+			int miniBossKills = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
+			UnityEngine.Debug.LogError("Miniboss Kills: " + miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_TROLLMERIA_MINIBOSS.ToString(), miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), meleeKills + rangedKills + specialistKills + miniBossKills);
 			break;
 		}
 		case Realm.Punsylvania:
 		{
-			int num = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
-			UnityEngine.Debug.LogError("Swords Kills: " + num);
-			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_MELEE.ToString(), num);
-			int num10 = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
-			UnityEngine.Debug.LogError("Archer Kills: " + num10);
-			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_RANGED.ToString(), num10);
-			int num11 = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
-			UnityEngine.Debug.LogError("Specialist Kills: " + num11);
-			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_SPECIALIST.ToString(), num11);
-			int num12 = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
-			UnityEngine.Debug.LogError("Miniboss Kills: " + num12);
-			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_MINIBOSS.ToString(), num12);
-			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), num + num10 + num11 + num12);
+			int meleeKills = Sum(statistics.GetMeleeEnemiesKilled(), statistics2.GetMeleeEnemiesKilled(), statistics3.GetMeleeEnemiesKilled(), statistics4.GetMeleeEnemiesKilled());
+			UnityEngine.Debug.LogError("Swords Kills: " + meleeKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_MELEE.ToString(), meleeKills);
+			int rangedKills = Sum(statistics.GetRangedEnemiesKilled(), statistics2.GetRangedEnemiesKilled(), statistics3.GetRangedEnemiesKilled(), statistics4.GetRangedEnemiesKilled());
+			UnityEngine.Debug.LogError("Archer Kills: " + rangedKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_RANGED.ToString(), rangedKills);
+			int specialistKills = Sum(statistics.GetSpecialEnemiesKilled(), statistics2.GetSpecialEnemiesKilled(), statistics3.GetSpecialEnemiesKilled(), statistics4.GetSpecialEnemiesKilled());
+			UnityEngine.Debug.LogError("Specialist Kills: " + specialistKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_SPECIALIST.ToString(), specialistKills);
+			int miniBossKills = Sum(statistics.GetMiniBossesKilled(), statistics2.GetMiniBossesKilled(), statistics3.GetMiniBossesKilled(), statistics4.GetMiniBossesKilled());
+			UnityEngine.Debug.LogError("Miniboss Kills: " + miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_PUNSYLVANIA_MINIBOSS.ToString(), miniBossKills);
+			AchievControl.StoreStat(StatsConstants.KILLED_ENEMIES.ToString(), meleeKills + rangedKills + specialistKills + miniBossKills);
 			break;
 		}
 		}
@@ -556,27 +551,27 @@ public class StatisticsPlayers : MonoBehaviour
 	{
 		string path = _basePath + imagePath;
 		Sprite sprite = Resources.Load<Sprite>(path);
-		GameObject gameObject = null;
+		GameObject container = null;
 		switch (tab)
 		{
 		case AnalyticsTab.ARTILLERY:
-			gameObject = (UnityEngine.Object.Instantiate(DataContainerPrefab, ArtilleryContainer.transform) as GameObject);
+			container = UnityEngine.Object.Instantiate(DataContainerPrefab, ArtilleryContainer.transform);
 			break;
 		case AnalyticsTab.CRAFTING:
-			gameObject = (UnityEngine.Object.Instantiate(DataContainerPrefab, CraftingContainer.transform) as GameObject);
+			container = UnityEngine.Object.Instantiate(DataContainerPrefab, CraftingContainer.transform);
 			break;
 		case AnalyticsTab.ENEMIES:
-			gameObject = (UnityEngine.Object.Instantiate(DataContainerPrefab, EnemiesContainer.transform) as GameObject);
+			container = UnityEngine.Object.Instantiate(DataContainerPrefab, EnemiesContainer.transform);
 			break;
 		case AnalyticsTab.SPECIAL:
-			gameObject = (UnityEngine.Object.Instantiate(DataContainerPrefab, SpecialContainer.transform) as GameObject);
+			container = UnityEngine.Object.Instantiate(DataContainerPrefab, SpecialContainer.transform);
 			break;
 		}
-		gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-		StatisticsDataContainer componentInChildren = gameObject.GetComponentInChildren<StatisticsDataContainer>();
-		componentInChildren.ImageComponent.sprite = sprite;
-		componentInChildren.NumberTextComponent.text = numberText;
-		componentInChildren.SupportTextComponent.text = supportText;
-		gameObject.name = "GO_" + imagePath;
+		container.transform.localScale = new Vector3(1f, 1f, 1f);
+		StatisticsDataContainer dataContainer = container.GetComponentInChildren<StatisticsDataContainer>();
+		dataContainer.ImageComponent.sprite = sprite;
+		dataContainer.NumberTextComponent.text = numberText;
+		dataContainer.SupportTextComponent.text = supportText;
+		container.name = "GO_" + imagePath;
 	}
 }
