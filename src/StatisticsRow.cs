@@ -28,31 +28,31 @@ public class StatisticsRow : MonoBehaviour
 
 	public void SetValues(int pOneValue, int pTwoValue, int pThreeValue, int pFourValue)
 	{
-		string oldValue = pOneValue.ToString();
-		string oldValue2 = pTwoValue.ToString();
-		string oldValue3 = pThreeValue.ToString();
-		string oldValue4 = pFourValue.ToString();
-		int num = Max(pOneValue, pTwoValue, pThreeValue, pFourValue);
-		if (pOneValue == num)
+		string playerOneText = pOneValue.ToString();
+		string playerTwoText = pTwoValue.ToString();
+		string playerThreeText = pThreeValue.ToString();
+		string playerFourText = pFourValue.ToString();
+		int best = Max(pOneValue, pTwoValue, pThreeValue, pFourValue);
+		if (pOneValue == best)
 		{
-			oldValue = "<color=#00ff00ff>" + pOneValue + "</color>";
+			playerOneText = "<color=#00ff00ff>" + pOneValue + "</color>";
 		}
-		if (pTwoValue == num)
+		if (pTwoValue == best)
 		{
-			oldValue2 = "<color=#00ff00ff>" + pTwoValue + "</color>";
+			playerTwoText = "<color=#00ff00ff>" + pTwoValue + "</color>";
 		}
-		if (pThreeValue == num)
+		if (pThreeValue == best)
 		{
-			oldValue3 = "<color=#00ff00ff>" + pThreeValue + "</color>";
+			playerThreeText = "<color=#00ff00ff>" + pThreeValue + "</color>";
 		}
-		if (pFourValue == num)
+		if (pFourValue == best)
 		{
-			oldValue4 = "<color=#00ff00ff>" + pFourValue + "</color>";
+			playerFourText = "<color=#00ff00ff>" + pFourValue + "</color>";
 		}
-		playerOneCount.text = oldValue;
-		playerTwoCount.text = oldValue2;
-		playerThreeCount.text = oldValue3;
-		playerFourCount.text = oldValue4;
+		playerOneCount.text = playerOneText;
+		playerTwoCount.text = playerTwoText;
+		playerThreeCount.text = playerThreeText;
+		playerFourCount.text = playerFourText;
 		totalCount.text = "<color=#00ff00ff>" + (pOneValue + pTwoValue + pThreeValue + pFourValue) + "</color>";
 	}
 
