@@ -238,11 +238,11 @@ public class CannonStates : MonoBehaviour
         {
             CurrentUser.ToggleWings(false);
         }
-        ChangeState(CannonState.Empty);
         if (CurrentUser != null)
         {
             CurrentUser.Cannon = null;
         }
+        ChangeState(CannonState.Empty);
         CurrentUser = null;
     }
 

@@ -594,6 +594,7 @@ namespace Game.Tests
             Seconds(1.1f);
             Assert.Equal(CannonState.Empty, cannon.CannonStates.CannonState);
             Assert.False(Player(0).PlayerInput.IsBlocked);
+            Assert.Null(hands.Cannon);
             Carry(ore, false);
             Seconds(1);
             Assert.True(shot == null); // destroyed 3 s after its hit
