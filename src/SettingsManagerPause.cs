@@ -98,16 +98,17 @@ public class SettingsManagerPause : MonoBehaviour {
 
     void SetCurrentControl(CONTROLTYPE control)
     {
-        // Controller activates keyboardBindingsContentGo and keyboard activates
-        // controllerActionsContentGo. Nothing here deactivates either one.
+        // Shows the chosen input type's content object and hides the other's.
         switch (control)
         {
             case CONTROLTYPE.CONTROLLER:
-                keyboardBindingsContentGo.SetActive(true);
+                controllerActionsContentGo.SetActive(true);
+                keyboardBindingsContentGo.SetActive(false);
                 break;
 
             case CONTROLTYPE.KEYBOARD:
-                controllerActionsContentGo.SetActive(true);
+                keyboardBindingsContentGo.SetActive(true);
+                controllerActionsContentGo.SetActive(false);
                 break;
         }
 

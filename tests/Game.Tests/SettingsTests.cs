@@ -164,6 +164,11 @@ namespace Game.Tests
             Assert.False(Prefs.Instance.KeyboardAsFirstPlayer);
             Assert.True(manager.ControllerBindingsPanel.activeSelf);
             Assert.False(manager.KeyboardBindingsPanel.activeSelf);
+            Assert.True(manager.controllerActionsContentGo.activeSelf);
+            Assert.False(manager.keyboardBindingsContentGo.activeSelf);
+            manager.ToggleKeyboard();
+            Assert.True(manager.keyboardBindingsContentGo.activeSelf);
+            Assert.False(manager.controllerActionsContentGo.activeSelf);
 
             manager.ToggleWindowed();
             Assert.False(Screen.fullScreen);
