@@ -402,7 +402,8 @@ public class CharacterSelect : Photon.PunBehaviour
         MenuManager.Instance.ToggleWaitingScreen("Loading", true);
 
         yield return new WaitForSeconds(1);
-        PhotonView.RPC("LoadLevelOnline", PhotonTargets.All);
+        if (PhotonNetwork.isMasterClient)
+            PhotonView.RPC("LoadLevelOnline", PhotonTargets.All);
     }
 
     [PunRPC]

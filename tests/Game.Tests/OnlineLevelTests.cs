@@ -237,5 +237,31 @@ namespace Game.Tests
             Seconds(4.2f);
             Assert.Equal("NB_01_ST_L1", SceneManager.GetActiveScene().name);
         }
+
+        [Fact]
+        public void AGuestsCountdownWaitsForTheHostToLoadTheLevel()
+        {
+            BuildManagers();
+            PhotonNetwork.ConnectUsingSettings("1");
+            Frames(3);
+            PhotonServer.CreateRemoteRoom("Bob #1", new RoomOptions { MaxPlayers = 2 }, "Bob", new Hashtable { { "SlotId", 0 } });
+            PhotonNetwork.JoinRoom("Bob #1");
+            Frames(2);
+            bob = PhotonNetwork.masterClient;
+            PhotonNetwork.player.SetCustomProperties(new Hashtable { { "SlotId", 1 } });
+            game.SetLevel("NB_01_ST_L1", "Noobland Castle 2", 0, 1);
+            game.LoadCharacterScreenOnStart = true;
+            BuildCharacterSelect();
+            string screen = SceneManager.GetActiveScene().name;
+            Tap(KeyCode.Z);
+            Assert.NotNull(characters.characterSlots[1].SelectedPlayerCharacter);
+
+            PhotonServer.SendRpc(bob, characters.PhotonView, "OnCountdownStarted", PhotonTargets.All);
+            Seconds(4.2f);
+            Assert.Equal(screen, SceneManager.GetActiveScene().name);
+            PhotonServer.SendRpc(bob, characters.PhotonView, "LoadLevelOnline", PhotonTargets.All);
+            Frames(2);
+            Assert.Equal("NB_01_ST_L1", SceneManager.GetActiveScene().name);
+        }
     }
 }
