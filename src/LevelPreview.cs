@@ -72,6 +72,7 @@ public class LevelPreview : MonoBehaviour
         levelTitle.text = !previewScreen.activeSelf ? string.Empty : canonicalName;
 
         previewImage.sprite = updatedSprite ?? defaultPreviewSprite;
+        LevelSelect.CurrentImagePreview = previewImage.sprite;
         EventSystem.current.SetSelectedGameObject(!previewScreen.activeSelf ? lastSelectedLevel : selectButton);
     }
 }

@@ -100,6 +100,7 @@ namespace Game.Tests
             PhotonNetwork.player.SetCustomProperties(Progress("Alice", data));
             Prefs.Instance.LastPlayedLevel = 2;
             BuildLevelSelect();
+            noobland[0].levelPreviewSprite = Resources.Load<Sprite>("UI/Logo_EN");
 
             // Alice has all Noobland open, Bob only its first castle: the flags show Bob's.
             Assert.True(noobland[0].gameObject.activeSelf);
@@ -113,6 +114,7 @@ namespace Game.Tests
             Tap(KeyCode.Z);
             Assert.True(preview.previewScreen.activeSelf);
             Assert.Equal("Noobland Castle 1", preview.levelTitle.text);
+            Assert.Same(noobland[0].levelPreviewSprite, select.CurrentImagePreview);
 
             Tap(KeyCode.Z);
             Assert.Equal("NB_00_ST_L0", game.SelectedLevelName);
